@@ -1,0 +1,55 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using PmsAdvanceOnline.Application.Abstractions;
+
+namespace PmsAdvanceOnline.Api.Controllers.V1;
+
+[ApiController]
+[Authorize]
+[Route("api/v1/sales-intelligence")]
+public class SalesIntelligenceController : ControllerBase
+{
+    private readonly ITopCustomersByProductVarietyReportService _topCustomersByProductVarietyReportService;
+    private readonly ILimitedRangeCustomerListReportService _limitedRangeCustomerListReportService;
+    private readonly ICustomerProductInteractionMatrixReportService _customerProductInteractionMatrixReportService;
+
+    public SalesIntelligenceController(
+        ITopCustomersByProductVarietyReportService topCustomersByProductVarietyReportService,
+        ILimitedRangeCustomerListReportService limitedRangeCustomerListReportService,
+        ICustomerProductInteractionMatrixReportService customerProductInteractionMatrixReportService)
+    {
+        _topCustomersByProductVarietyReportService = topCustomersByProductVarietyReportService;
+        _limitedRangeCustomerListReportService = limitedRangeCustomerListReportService;
+        _customerProductInteractionMatrixReportService = customerProductInteractionMatrixReportService;
+    }
+
+    [HttpGet("top-customers-by-product-variety")]
+    public async Task<ActionResult<PmsAdvanceOnline.Contracts.Reports.TopCustomersByProductVarietyResponse>> TopCustomersByProductVariety(
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+    {
+        var result = await _topCustomersByProductVarietyReportService.GetReportAsync(fromDate, toDate, cancellationToken);
+        return Ok(result);
+    }
+
+    [HttpGet("limited-range-customer-list")]
+    public async Task<ActionResult<PmsAdvanceOnline.Contracts.Reports.LimitedRangeCustomerListResponse>> LimitedRangeCustomerList(
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+    {
+        var result = await _limitedRangeCustomerListReportService.GetReportAsync(fromDate, toDate, cancellationToken);
+        return Ok(result);
+    }
+
+    [HttpGet("customer-product-interaction-matrix")]
+    public async Task<ActionResult<PmsAdvanceOnline.Contracts.Reports.CustomerProductInteractionMatrixResponse>> CustomerProductInteractionMatrix(
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+    {
+        var result = await _customerProductInteractionMatrixReportService.GetReportAsync(fromDate, toDate, cancellationToken);
+        return Ok(result);
+    }
+}

@@ -1,0 +1,6 @@
+namespace PmsAdvanceOnline.Api.Services;
+
+public interface ITrialAccessService
+{
+    TrialAccessStatus GetStatus();
+}

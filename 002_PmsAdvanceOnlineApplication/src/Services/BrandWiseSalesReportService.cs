@@ -1,0 +1,24 @@
+using PmsAdvanceOnline.Application.Abstractions;
+using PmsAdvanceOnline.Contracts.Reports;
+
+namespace PmsAdvanceOnline.Application.Services;
+
+public class BrandWiseSalesReportService : IBrandWiseSalesReportService
+{
+    private readonly ISalesDataService _salesDataService;
+
+    public BrandWiseSalesReportService(ISalesDataService salesDataService)
+    {
+        _salesDataService = salesDataService;
+    }
+
+    public Task<BrandWiseSalesResponse> GetReportAsync(DateTime? fromDate, DateTime? toDate, CancellationToken cancellationToken)
+    {
+        // Both ends are truncated to date only; with no start date the window is 90 days including
+        // the end day.
+        var to = (toDate ?? DateTime.Today).Date;
+        // A start date later than the end date is passed through unchanged rather than rejected.
+        var from = (fromDate ?? to.AddDays(-89)).Date;
+        return _salesDataService.GetBrandWiseSalesAsync(from, to, cancellationToken);
+    }
+}

@@ -1,0 +1,26 @@
+using PmsAdvanceOnline.Application.Abstractions;
+using PmsAdvanceOnline.Contracts.Reports;
+
+namespace PmsAdvanceOnline.Application.Services;
+
+public class CategoryContributionReportService : ICategoryContributionReportService
+{
+    private readonly ISalesDataService _salesDataService;
+
+    public CategoryContributionReportService(ISalesDataService salesDataService)
+    {
+        _salesDataService = salesDataService;
+    }
+
+    public Task<CategoryContributionReportResponse> GetReportAsync(
+        DateTime? fromDate, DateTime? toDate, CancellationToken cancellationToken)
+    {
+        // Both ends are truncated to date only; with no start date the window is 90 days including
+        // the end day.
+        var to = (toDate ?? DateTime.Today).Date;
+        // -89 because the end day counts, e.g. 30 Jun gives 2 Apr; the end date falls back to the
+        // local server date.
+        var from = (fromDate ?? to.AddDays(-89)).Date;
+        return _salesDataService.GetCategoryContributionReportAsync(from, to, cancellationToken);
+    }
+}

@@ -1,0 +1,27 @@
+using PmsAdvanceOnline.Application.Abstractions;
+using PmsAdvanceOnline.Contracts.Reports;
+
+namespace PmsAdvanceOnline.Application.Services;
+
+public class UnpurchasedProductOpportunitiesReportService : IUnpurchasedProductOpportunitiesReportService
+{
+    private readonly ISalesDataService _salesDataService;
+
+    public UnpurchasedProductOpportunitiesReportService(ISalesDataService salesDataService)
+    {
+        _salesDataService = salesDataService;
+    }
+
+    /// <summary>
+    /// Default window is 90 days inclusive: end minus 89 through end.
+    /// </summary>
+    public Task<UnpurchasedProductOpportunitiesResponse> GetReportAsync(
+        DateTime? fromDate,
+        DateTime? toDate,
+        CancellationToken cancellationToken)
+    {
+        var end = (toDate ?? DateTime.Today).Date;
+        var start = (fromDate ?? end.AddDays(-89)).Date;
+        return _salesDataService.GetUnpurchasedProductOpportunitiesAsync(start, end, cancellationToken);
+    }
+}

@@ -1,0 +1,27 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using PmsAdvanceOnline.Application.Abstractions;
+using PmsAdvanceOnline.Infrastructure.Context;
+using PmsAdvanceOnline.Infrastructure.Options;
+using PmsAdvanceOnline.Infrastructure.Security;
+
+namespace PmsAdvanceOnline.Infrastructure;
+
+public static class DependencyInjection
+{
+    public static IServiceCollection AddInfrastructure(this IServiceCollection services, IConfiguration configuration)
+    {
+        services.Configure<JwtOptions>(configuration.GetSection("Jwt"));
+        services.Configure<LaunchTokenOptions>(configuration.GetSection("LaunchToken"));
+        services.Configure<TenantSecurityOptions>(configuration.GetSection("TenantSecurity"));
+        services.AddHttpContextAccessor();
+        services.AddDataProtection();
+        services.AddSingleton<ILaunchTokenService, LaunchTokenService>();
+        services.AddSingleton<IPasswordVerifier, PasswordVerifier>();
+        services.AddSingleton<IRefreshTokenStore, InMemoryRefreshTokenStore>();
+        services.AddSingleton<ITokenService, JwtTokenService>();
+        services.AddScoped<ITenantContextAccessor, CookieTenantContextAccessor>();
+        services.AddScoped<IDatabaseAccessPolicy, DatabaseAccessPolicy>();
+        return services;
+    }
+}
