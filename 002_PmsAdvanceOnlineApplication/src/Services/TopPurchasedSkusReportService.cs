@@ -13,10 +13,9 @@ public class TopPurchasedSkusReportService : ITopPurchasedSkusReportService
     }
 
     /// <summary>
-    /// A party code of zero or less yields a completed null result instead of an exception, so
-    /// callers must handle null.
+    /// A party code of zero or less is rejected here rather than sent to the data layer.
     /// </summary>
-    public Task<TopPurchasedSkusResponse?> GetReportAsync(
+    public Task<TopPurchasedSkusResponse> GetReportAsync(
         int partyCode,
         DateTime? fromDate,
         DateTime? toDate,
@@ -24,7 +23,7 @@ public class TopPurchasedSkusReportService : ITopPurchasedSkusReportService
     {
         if (partyCode <= 0)
         {
-            return Task.FromResult<TopPurchasedSkusResponse?>(null);
+            throw new InvalidOperationException("Valid party code is required.");
         }
 
         // Default window is 30 days inclusive: end minus 29 through end.

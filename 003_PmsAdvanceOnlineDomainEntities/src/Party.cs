@@ -1,0 +1,28 @@
+namespace PmsAdvanceOnline.Domain.Entities;
+
+public class Party
+{
+    public int Id { get; set; }
+
+    public int? PCode { get; set; }
+
+    public string? PName { get; set; }
+
+    public string? Address1 { get; set; }
+
+    public string? Address2 { get; set; }
+
+    public string? City { get; set; }
+
+    public string? State { get; set; }
+
+    public short? PartyDistrict { get; set; }
+
+    public string? Phone1 { get; set; }
+
+    public string? Email { get; set; }
+
+    public string? GstNo { get; set; }
+
+    public string? DlNo { get; set; }
+}

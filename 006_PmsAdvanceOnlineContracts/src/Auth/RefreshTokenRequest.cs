@@ -1,0 +1,6 @@
+namespace PmsAdvanceOnline.Contracts.Auth;
+
+public class RefreshTokenRequest
+{
+    public string RefreshToken { get; set; } = string.Empty;
+}

@@ -1,0 +1,5 @@
+namespace PmsAdvanceOnline.Contracts.Dashboard;
+
+public class DashboardOverviewResponse
+{
+}

@@ -1,0 +1,5 @@
+namespace PmsAdvanceOnline.Contracts.Orders;
+
+public class WebOrderOverviewResponse
+{
+}

@@ -1,0 +1,5 @@
+namespace PmsAdvanceOnline.Contracts.Product;
+
+public class ProductListItemResponse
+{
+}

@@ -1,0 +1,5 @@
+namespace PmsAdvanceOnline.Contracts.Purchase;
+
+public class PurchaseListItemResponse
+{
+}

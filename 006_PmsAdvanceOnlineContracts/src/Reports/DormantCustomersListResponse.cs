@@ -1,0 +1,5 @@
+namespace PmsAdvanceOnline.Contracts.Reports;
+
+public class DormantCustomersListResponse
+{
+}

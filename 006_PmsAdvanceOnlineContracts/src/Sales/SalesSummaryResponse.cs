@@ -1,0 +1,5 @@
+namespace PmsAdvanceOnline.Contracts.Sales;
+
+public class SalesSummaryResponse
+{
+}
