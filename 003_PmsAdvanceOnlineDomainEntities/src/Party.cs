@@ -25,4 +25,8 @@ public class Party
     public string? GstNo { get; set; }
 
     public string? DlNo { get; set; }
+
+    public string? PartyType { get; set; }
+
+    public string? SlCode { get; set; }
 }

@@ -26,4 +26,6 @@ public class Product
     public string? PCategory { get; set; }
 
     public string? ProdType { get; set; }
+
+    public int? GroupId { get; set; }
 }

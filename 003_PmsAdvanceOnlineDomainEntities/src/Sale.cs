@@ -30,4 +30,30 @@ public class Sale
     public string? Type { get; set; }
 
     public short? SalesPersonNo { get; set; }
+
+    public double? SaleReturn { get; set; }
+
+    public string? BuyerGroup { get; set; }
+
+    public string? PartyAdd1 { get; set; }
+
+    public string? TCode { get; set; }
+
+    public string? VehicleType { get; set; }
+
+    public string? VehicleNo { get; set; }
+
+    public string? DriverName { get; set; }
+
+    public string? DriverMobile { get; set; }
+
+    public int? CrDays { get; set; }
+
+    public DateTime? DueDate { get; set; }
+
+    public string? Naration { get; set; }
+
+    public double? ProdWiseSistax { get; set; }
+
+    public double? ProdWiseCistax { get; set; }
 }

@@ -35,4 +35,10 @@ public class SaleDetail
     public int RecPos { get; set; }
 
     public double? NetAmount { get; set; }
+
+    public double? FreeQty { get; set; }
+
+    public bool? IsDeleted { get; set; }
+
+    public bool? IsSynced { get; set; }
 }

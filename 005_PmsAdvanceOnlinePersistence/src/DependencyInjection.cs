@@ -22,6 +22,8 @@ public static class DependencyInjection
 
         // Scoped lifetime gives each request one factory, shared by both data services below.
         services.AddScoped<PmsDbContextFactory>();
+        services.AddScoped<Microsoft.EntityFrameworkCore.IDbContextFactory<PmsDbContext>>(
+            provider => provider.GetRequiredService<PmsDbContextFactory>());
         services.AddScoped<IAuthDataService, AuthDataService>();
         services.AddScoped<ISalesDataService, SalesDataService>();
 

@@ -12,7 +12,20 @@ CREATE TABLE [Sales] (
     [Total] REAL,
     [NoItem] INTEGER,
     [Type] TEXT,
-    [SalesPersonNo] INTEGER
+    [SalesPersonNo] INTEGER,
+    [SaleReturn] REAL,
+    [BuyerGroup] TEXT,
+    [PartyAdd1] TEXT,
+    [TCode] TEXT,
+    [VehicleType] TEXT,
+    [VehicleNo] TEXT,
+    [DriverName] TEXT,
+    [DriverMobile] TEXT,
+    [CrDays] INTEGER,
+    [DueDate] TEXT,
+    [Naration] TEXT,
+    [ProdWiseSistax] REAL,
+    [ProdWiseCistax] REAL
 );
 CREATE TABLE [SaleDetails] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -28,7 +41,10 @@ CREATE TABLE [SaleDetails] (
     [BatchNo] TEXT,
     [ProductName] TEXT,
     [RecPos] INTEGER NOT NULL,
-    [NetAmount] REAL
+    [NetAmount] REAL,
+    [FreeQty] REAL,
+    [IsDeleted] INTEGER,
+    [IsSynced] INTEGER
 );
 CREATE TABLE [Purchases] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -72,7 +88,8 @@ CREATE TABLE [Products] (
     [UnitNo] INTEGER,
     [Minimum] REAL,
     [PCategory] TEXT,
-    [ProdType] TEXT
+    [ProdType] TEXT,
+    [GroupId] INTEGER
 );
 CREATE TABLE [Stocks] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -100,7 +117,9 @@ CREATE TABLE [Parties] (
     [Phone1] TEXT,
     [Email] TEXT,
     [GstNo] TEXT,
-    [DlNo] TEXT
+    [DlNo] TEXT,
+    [PartyType] TEXT,
+    [SlCode] TEXT
 );
 CREATE TABLE [Companies] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,

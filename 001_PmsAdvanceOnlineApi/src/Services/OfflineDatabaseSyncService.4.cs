@@ -784,12 +784,12 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
 
     private static string EscapeAccessIdentifier(string name) => "[" + (name ?? string.Empty).Replace("]", "]]") + "]";
 
-    private sealed record AccessColumnDefinition(
+    private sealed partial record AccessColumnDefinition(
         string Name,
         int Ordinal,
         int DataType,
         int? CharacterMaximumLength,
-        byte? NumericPrecision,
+        int? NumericPrecision,
         int? NumericScale,
         bool IsNullable);
 }

@@ -19,4 +19,11 @@ public class SqlServerOptions
     public string OfflineAccessOleDbProvider { get; set; } = "Microsoft.ACE.OLEDB.12.0";
     public string OfflineAccessPassword { get; set; } = string.Empty;
     public int SqlCompatibilityLevel { get; set; } = 100;
+
+    /// <summary>
+    /// "SqlServer" (the default) or "Sqlite", the stand-in that opens
+    /// &lt;SqliteFolder&gt;/&lt;DatabaseName&gt;.db for the tenant's database.
+    /// </summary>
+    public string Provider { get; set; } = "SqlServer";
+    public string SqliteFolder { get; set; } = "stubs/db";
 }

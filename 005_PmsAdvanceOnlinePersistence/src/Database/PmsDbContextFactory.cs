@@ -3,10 +3,11 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Options;
 using PmsAdvanceOnline.Application.Abstractions;
 using PmsAdvanceOnline.Persistence.Configuration;
+using PmsAdvanceOnline.Stubs;
 
 namespace PmsAdvanceOnline.Persistence.Database;
 
-public class PmsDbContextFactory
+public class PmsDbContextFactory : IDbContextFactory<PmsDbContext>
 {
     private readonly ITenantContextAccessor _tenantContextAccessor;
     private readonly IOptions<SqlServerOptions> _sqlOptions;
@@ -40,6 +41,17 @@ public class PmsDbContextFactory
                 .EnableDetailedErrors()
                 .EnableSensitiveDataLogging(false);
             return new PmsDbContext(sqlserverOptionsBuilderForEf.Options, isAccessProvider: true);
+        }
+
+        if (string.Equals(options.Provider, "Sqlite", StringComparison.OrdinalIgnoreCase))
+        {
+            // The SQLite stand-in: one file per tenant database, opened only if it already exists.
+            var sqliteFile = Path.Combine(options.SqliteFolder, databaseName + ".db");
+            var sqliteOptionsBuilderForEf = new DbContextOptionsBuilder<PmsDbContext>()
+                .UseSqlite(new SqlServerCompatibleSqliteConnection($"Data Source={sqliteFile};Mode=ReadWrite"), contextOwnsConnection: true)
+                .EnableDetailedErrors()
+                .EnableSensitiveDataLogging(false);
+            return new PmsDbContext(sqliteOptionsBuilderForEf.Options, isAccessProvider: false);
         }
 
         var connectionString = new SqlConnectionStringBuilder

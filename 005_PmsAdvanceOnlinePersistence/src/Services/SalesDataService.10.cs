@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using PmsAdvanceOnline.Application.Abstractions;
 using PmsAdvanceOnline.Contracts.Reports;
 using PmsAdvanceOnline.Domain.Entities;
-using PmsAdvanceOnline.Persistence.Data;
+using PmsAdvanceOnline.Persistence.Database;
 
 namespace PmsAdvanceOnline.Persistence.Services;
 
@@ -13,9 +13,9 @@ public partial class SalesDataService : ISalesDataService
     /// the slow movers. Products with no sales in the range still get a row, with zero sales
     /// metrics.
     /// </summary>
-    public async Task<TopProductsSlowMoversResponse> GetTopProductsSlowMoversAsync(
-        DateTime? fromDate,
-        DateTime? toDate,
+    public async Task<TopProductsSlowMoversResponse> GetTopProductsSlowMoversReportAsync(
+        DateTime fromDate,
+        DateTime toDate,
         CancellationToken cancellationToken = default)
     {
         // The end date is turned into an exclusive upper bound, so the query keeps its `<`

@@ -3,15 +3,15 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using PmsAdvanceOnline.Application.Abstractions;
 using PmsAdvanceOnline.Contracts.Reports;
-using PmsAdvanceOnline.Persistence.Data;
+using PmsAdvanceOnline.Persistence.Database;
 
 namespace PmsAdvanceOnline.Persistence.Services;
 
 public partial class SalesDataService : ISalesDataService
 {
-    public async Task<CustomerActivityReportResponse> GetCustomerActivityAsync(
-        DateTime? fromDate,
-        DateTime? toDate,
+    public async Task<CustomerActivityReportResponse> GetCustomerActivityReportAsync(
+        DateTime fromDate,
+        DateTime toDate,
         CancellationToken cancellationToken = default)
     {
         // The upper bound is exclusive, so the filter below uses < toExclusiveDate rather than <=

@@ -1,9 +1,7 @@
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using PmsAdvanceOnline.Application.Abstractions;
-using PmsAdvanceOnline.Application.Features.Reports;
 using PmsAdvanceOnline.Contracts.Reports;
-using PmsAdvanceOnline.Persistence.Abstractions;
 using PmsAdvanceOnline.Persistence.Database;
 using System.Data;
 using System.Data.Common;
@@ -52,7 +50,7 @@ public partial class SalesDataService : ISalesDataService
         };
 
         // Each call creates its own context, and it is disposed when the method returns.
-        await using PmsDbContext pmsDbContext = new();
+        await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
         var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType1>(
             sqlBaseBillInfo, cancellationToken, parameters);
@@ -203,7 +201,7 @@ public partial class SalesDataService : ISalesDataService
             new SqlParameter("@toDate", toDate)
         };
 
-        await using PmsDbContext pmsDbContext = new();
+        await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
         var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType3>(
             sqlBaseBillInfo, cancellationToken, parameters);
@@ -283,7 +281,7 @@ public partial class SalesDataService : ISalesDataService
             new SqlParameter("@toDate", toDate)
         };
 
-        await using PmsDbContext pmsDbContext = new();
+        await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
         var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType2>(
             sqlBaseBillInfo, cancellationToken, parameters);
@@ -345,7 +343,7 @@ public partial class SalesDataService : ISalesDataService
             new SqlParameter("@toDate", toDate)
         };
 
-        await using PmsDbContext pmsDbContext = new();
+        await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
         var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType1>(
             sqlBaseBillInfo, cancellationToken, parameters);
@@ -480,7 +478,7 @@ public partial class SalesDataService : ISalesDataService
             new SqlParameter("@toDate", toDate)
         };
 
-        await using PmsDbContext pmsDbContext = new();
+        await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
         var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType4>(
             sqlBaseBillInfo, cancellationToken, parameters);

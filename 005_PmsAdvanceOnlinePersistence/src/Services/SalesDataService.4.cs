@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using PmsAdvanceOnline.Application.Abstractions;
-using PmsAdvanceOnline.Contracts.AdvanceOnline;
 using PmsAdvanceOnline.Contracts.Dashboard;
 using PmsAdvanceOnline.Contracts.Party;
 using PmsAdvanceOnline.Contracts.Reports;
@@ -15,12 +14,9 @@ namespace PmsAdvanceOnline.Persistence.Services;
 /// Each method creates and disposes its own context from the factory, so no context is shared
 /// between calls.
 /// </summary>
-public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, IAdvanceOnlineService onlineService) : ISalesDataService
+public partial class SalesDataService : ISalesDataService
 {
-    private readonly IDbContextFactory<PmsDbContext> _dbContextFactory = dbContextFactory;
-    private readonly IAdvanceOnlineService _onlineService = onlineService;
-
-    public async Task<IReadOnlyList<InvoiceListItemResponse>> GetInvoiceListAsync(DateTime fromDate, DateTime toDate, string? search, int offset, int limit, CancellationToken cancellationToken)
+    public async Task<IReadOnlyList<InvoiceListItemResponse>> GetInvoicesAsync(DateTime fromDate, DateTime toDate, int limit, int offset, string? search, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
         // The upper bound is "before the day after toDate", so every invoice time on toDate itself
@@ -31,7 +27,7 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
             // The term is lower-cased and compared against lower-cased columns, so the search
             // ignores case.
             string term = search.Trim().ToLower();
-            query = query.Where(x => x.VNo != null && x.VNo.ToLower().Contains(term) || x.PartyName != null && x.PartyName.ToLower().Contains(term));
+            query = query.Where(x => x.InvNo != null && x.InvNo.ToLower().Contains(term) || database.Parties.Any(p => p.PCode == x.PCode && p.PName != null && p.PName.ToLower().Contains(term)));
         }
         // The null fallback never applies because the filter already removes null dates. Ordering
         // is needed so that Skip and Take page over a defined sequence.
@@ -48,7 +44,7 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
         }
         // Missing totals or discounts count as zero. A Total of 1000 with a null discount gives a
         // NetTotal of 1000.
-        var items = await sales.Select(x => new InvoiceListItemResponse{InvoiceNo = x.VNo,InvoiceDate = x.InvDate,PartyName = x.PartyName,BuyerGroup = x.BuyerGroup,TransportType = x.TCode,TotalQty = x.TotalQty,GrossTotal = x.Total,Discount = x.CashDiscount,NetTotal = (x.Total ?? 0) - (x.CashDiscount ?? 0),Tax = x.ProdWiseTax}).ToListAsync(cancellationToken);
+        var items = await sales.Select(x => new InvoiceListItemResponse{InvoiceNo = x.InvNo,InvoiceDate = x.InvDate,PartyName = database.Parties.Where(p => p.PCode == x.PCode).Select(p => p.PName).FirstOrDefault(),BuyerGroup = x.BuyerGroup,TransportType = x.TCode,TotalQty = database.SaleDetails.Where(d => d.InvNo == x.InvNo).Sum(d => d.Quantity),GrossTotal = x.Total,Discount = x.CashDiscount,NetTotal = (x.Total ?? 0) - (x.CashDiscount ?? 0),Tax = x.ProdWiseTax}).ToListAsync(cancellationToken);
         return items;
     }
     public async Task<InvoicePrintResponse?> GetInvoicePrintAsync(string invoiceNo, CancellationToken cancellationToken)
@@ -56,32 +52,33 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
         await using var database = _dbContextFactory.CreateDbContext();
         // Returns null when no sale has this number. If several share it, the first row the
         // database returns is used.
-        Sale? sale = await database.Sales.AsNoTracking().FirstOrDefaultAsync(x => x.VNo != null && x.VNo == invoiceNo, cancellationToken);
+        Sale? sale = await database.Sales.AsNoTracking().FirstOrDefaultAsync(x => x.InvNo != null && x.InvNo == invoiceNo, cancellationToken);
         if (sale == null)
         {
             return null;
         }
         // The party may be missing. In that case the buyer address falls back to the address
         // stored on the sale.
-        Party? party = await database.Parties.AsNoTracking().FirstOrDefaultAsync(x => x.PartyId == sale.PartyId, cancellationToken);
+        Party? party = await database.Parties.AsNoTracking().FirstOrDefaultAsync(x => x.PCode == sale.PCode, cancellationToken);
         // The company with the lowest Id is used as the issuing company. When no company exists,
         // all company fields are null.
         Company? company = await database.Companies.AsNoTracking().OrderBy(x => x.Id).FirstOrDefaultAsync(cancellationToken);
-        // Only lines that are neither deleted nor synced are printed, in TsNo order.
-        List<InvoiceLine> lines = await (from x in database.StockItems
-                                         where x.VNo == invoiceNo && !x.IsDeleted && !x.IsSynced
-                                         orderby x.TsNo
-                                         select new InvoiceLine {ProductName = x.ProductName,PackingName = x.PackingName,Qty = x.Qty,FreeQty = x.FreeQty,BatchNo = x.BatchNo,ExpiryDate = x.ExpiryDate,Gst = x.Gst,Rate = x.Rate,Amount = x.Amount,LineSubTotal = x.LineSubTotal}).ToListAsync(cancellationToken);
+        // Only lines that are neither deleted nor synced are printed, in RecPos order. The packing
+        // is the product's unit name and the expiry date comes from the batch's stock rows.
+        List<InvoiceLine> lines = await (from x in database.SaleDetails
+                                         where x.InvNo == invoiceNo && x.IsDeleted != true && x.IsSynced != true
+                                         orderby x.RecPos
+                                         select new InvoiceLine {ProductName = x.ProductName,PackingName = (from p in database.Products join u in database.Units on (long?)p.UnitNo equals u.UnitNo where p.PNo1 == x.PNo1 select u.UnitName).FirstOrDefault(),Qty = x.Quantity,FreeQty = x.FreeQty,BatchNo = x.BatchNo,ExpiryDate = database.Stocks.Where(s => s.PNo1 == x.PNo1 && s.BatchNo == x.BatchNo).Max(s => s.ExpDate),Gst = x.Tax,Rate = x.Rate,Amount = x.Amount,LineSubTotal = x.NetAmount}).ToListAsync(cancellationToken);
         return new InvoicePrintResponse
         {
-            InvoiceNo = sale.VNo,
+            InvoiceNo = sale.InvNo,
             InvoiceDate = sale.InvDate,
             SaleReturn = sale.SaleReturn,
             CompanyName = company?.Name,
             CompanyAddress = company != null ? string.Join(", ", FilterNulls(company.Address1, company.Address2)) : null,
             CompanyContact = company?.Mobile,
             CompanyGstNo = company?.GstNo,
-            PartyName = sale.PartyName,
+            PartyName = party?.PName,
             BuyerGroupName = sale.BuyerGroup,
             BuyerDlNo = party?.DlNo,
             BuyerAddress = party != null ? string.Join(", ", FilterNulls(party.Address1, party.Address2)) : sale.PartyAdd1,
@@ -90,11 +87,11 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
             VehicleType = sale.VehicleType,
             VehicleNo = sale.VehicleNo,
             DriverName = sale.DriverName,
-            DriverMobile = sale.DriverName,
+            DriverMobile = sale.DriverMobile,
             DueDays = sale.CrDays,
             DueDate = sale.DueDate,
             Narration = sale.Naration,
-            TotalQty = sale.TotalQty,
+            TotalQty = await database.SaleDetails.Where(x => x.InvNo == invoiceNo).SumAsync(x => x.Quantity, cancellationToken),
             GrossTotal = sale.Total,
             Discount = sale.CashDiscount,
             NetTotal = (sale.Total ?? 0) - (sale.CashDiscount ?? 0),
@@ -108,16 +105,18 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
     public async Task<CustomerReportResponse> GetCustomerReportAsync(DateTime fromDate, DateTime toDate, string? search, int offset, int limit, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
-        IQueryable<Sale> sales = database.Sales.AsNoTracking().Where(x => x.InvDate != null && x.InvDate >= fromDate && x.InvDate < toDate.AddDays(1));
-        // Rows are grouped on all four party fields together. One PartyId whose name, group or
-        // code differs between invoices produces separate ranking rows.
+        var sales = from x in database.Sales.AsNoTracking().Where(x => x.InvDate != null && x.InvDate >= fromDate && x.InvDate < toDate.AddDays(1))
+                    join p in database.Parties.AsNoTracking() on x.PCode equals p.PCode into partyJoin
+                    from p in partyJoin.DefaultIfEmpty()
+                    select new { Sale = x, PartyName = p != null ? p.PName : null };
+        // Rows are grouped on the party code, its name and the sale's buyer group together. One
+        // party whose buyer group differs between invoices produces separate ranking rows.
         IQueryable<CustomerReportItemResponse> grouped = sales.GroupBy(x => new
         {
-            x.PartyId,
             x.PartyName,
-            x.BuyerGroup,
-            x.PartyCode
-        }).Select(x => new CustomerReportItemResponse
+            x.Sale.BuyerGroup,
+            PartyCode = x.Sale.PCode
+        }, x => x.Sale).Select(x => new CustomerReportItemResponse
         {
             PartyName = x.Key.PartyName,
             BuyerGroup = x.Key.BuyerGroup,
@@ -174,65 +173,22 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
         };
         return result;
     }
-    public async Task<NearToLimitResponse> GetNearToLimitAsync(string apiId, string stationId, CancellationToken cancellationToken)
-    {
-        // Results are passed through from the online service unchanged, and Total always equals
-        // the number of items.
-        List<NearToLimitModel> rawItems = await _onlineService.GetNearToLimitAsync(apiId, stationId, cancellationToken);
-        return new NearToLimitResponse
-        {
-            Total = rawItems.Count,
-            Items = rawItems.Select((NearToLimitModel x) => new NearToLimitItemResponse
-            {
-                Buyer = x.Buyer,
-                InvoiceDate = x.InvoiceDate,
-                Address = x.Address,
-                Mobile = x.Mobile,
-                GstNo = x.GstNo,
-                DrugLicense = x.DrugLicense,
-                InviceNumber = x.InviceNumber,
-                InvoiceAmount = x.InvoiceAmount
-            }).ToList()
-        };
-    }
-    public async Task<IReadOnlyList<PartyListItemResponse>> GetPartyListAsync(string? search, int offset, int limit, CancellationToken cancellationToken)
-    {
-        await using PmsDbContext database = _dbContextFactory.CreateDbContext();
-        IQueryable<Party> query = database.Parties.AsNoTracking();
-        if (!string.IsNullOrWhiteSpace(search))
-        {
-            string term = search.Trim().ToLower();
-            query = query.Where<Party>((Party x) => (x.Name != null && x.Name.ToLower().Contains(term)) || (x.Phone != null && x.Phone.ToLower().Contains(term)) || (x.Email != null && x.Email.ToLower().Contains(term)));
-        }
-        // PartyId breaks ties between equal names, so pages do not overlap or drop rows when names
-        // repeat.
-        IQueryable<Party> parties = query.OrderBy(x => x.Name).ThenBy(x => x.PartyId);
-        if (offset > 0)
-        {
-            parties = parties.Skip(offset);
-        }
-        if (limit > 0)
-        {
-            parties = parties.Take(limit);
-        }
-        return await parties.Select(x => new PartyListItemResponse{PartyId = x.PartyId,Name = x.Name,Address1 = x.Address1,Address2 = x.Address2,Phone = x.Phone,Email = x.Email,GstNo = x.GstNo,DlNo = x.DlNo,PartyCode = x.PartyCode,PartyType = x.PartyType,AccountType = x.AccountType,DiscountLimit = x.DiscountLimit,SupType = x.SupType}).ToListAsync(cancellationToken);
-    }
     public async Task<HighLowMarginProductUsageResponse> GetHighLowMarginProductUsageAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
         // The range here uses <= toDate, so when toDate carries a midnight time, later times on
         // that day fall outside it. Only products with GroupId 1 are joined in.
-        var data = await (from s in database.Sales
-                          join product in database.Products on s.ShortName equals product.ShortName
+        var data = await (from s in BuildSaleLineQuery(database)
+                          join product in database.Products on s.ProductCode equals product.PNo1
                           where s.InvDate >= fromDate && s.InvDate <= toDate && product.GroupId == 1
-                          select new { s.PartyId, product.ProductId, product.ProductName, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
+                          select new { s.PartyId, ProductId = product.PNo1 ?? 0, ProductName = product.PName, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
         // These totals cover every matching row, not only the ten items returned below.
         double totalQty = data.Sum(x => x.Qty);
         double totalProfit = data.Sum(x => x.Profit);
         double totalAmount = data.Sum(x => x.Total);
 
-        // Each row is a single sale joined to its product, not a per-product sum. The top ten are
-        // therefore the ten largest individual rows by Total.
+        // Each row is a single sale line joined to its product, not a per-product sum. The top ten
+        // are therefore the ten largest individual rows by Total.
         var filteredData = (from x in data
                             orderby x.Total descending
                             select new HighLowMarginProductUsageItemResponse
@@ -259,10 +215,10 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
     public async Task<HighMarginProductBuyerGroupResponse> GetHighMarginProductBuyerGroupAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
-        var data = await (from s in database.Sales
-                          join p in database.Products on s.ShortName equals p.ShortName
+        var data = await (from s in BuildSaleLineQuery(database)
+                          join p in database.Products on s.ProductCode equals p.PNo1
                           where s.InvDate >= fromDate && s.InvDate <= toDate && p.GroupId == 1
-                          select new { s.BuyerGroup, p.GroupId, p.ProductName, p.ProductId, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
+                          select new { s.BuyerGroup, p.GroupId, ProductName = p.PName, ProductId = p.PNo1, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
         var source = data.GroupBy(x => new { x.BuyerGroup, x.GroupId, x.ProductName, x.ProductId }).Select(g => new
         {
             BuyerGroup = g.Key.BuyerGroup,
@@ -317,15 +273,15 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
         // The second Products join matches every product of the same category. Each sale row is
         // therefore repeated once per GroupId 1 product in that category before the grouping
         // below.
-        var raw = await (from s in database.Sales
-                         join p in database.Products on s.ShortName equals p.ShortName
+        var raw = await (from s in BuildSaleLineQuery(database)
+                         join p in database.Products on s.ProductCode equals p.PNo1
                          join prod in database.Products
-                         on p.CategoryId equals prod.CategoryId
+                         on p.PCategory equals prod.PCategory
                          where
                              (s.InvDate >= fromDate && s.InvDate <= toDate)
                              && p.GroupId == 1
                              && prod.GroupId == 1
-                         select new { s.PartyId, prod.ProductId, s.InvDate, s.PartyName, s.PartyAdd1, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
+                         select new { s.PartyId, ProductId = prod.PNo1, s.InvDate, s.PartyName, s.PartyAdd1, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
         // One row per invoice date and party. Name and address come from the first joined row, and
         // every row in a group shares the PartyId.
         var source = raw.GroupBy(x => new { x.InvDate, x.PartyId }).Select(g => new
@@ -366,16 +322,15 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
     public async Task<LowMarginProductDependenceResponse> GetLowMarginProductDependenceAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
-        var data = await (from s in database.Sales
-                          join p in database.Products on s.ShortName equals p.ShortName
+        var data = await (from s in BuildSaleLineQuery(database)
+                          join p in database.Products on s.ProductCode equals p.PNo1
                           where s.InvDate >= fromDate && s.InvDate <= toDate && p.GroupId == 1
                           select new
                           {
                               s.PartyId,
-                              p.ProductId,
-                              p.ProductName,
+                              ProductId = p.PNo1,
+                              ProductName = p.PName,
                               p.GroupId,
-                              p.ShortName,
                               s.SaleReturn,
                               s.Qty,
                               s.Total,
@@ -423,7 +378,7 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
                              // already drops rows with a null InvDate.
                              s.InvDate.Value.Year,
                              s.InvDate.Value.Month,
-                             Amount = s.Total ?? ((s.Gross ?? 0) - (s.CashDiscount ?? 0) + (s.ProdWiseTax ?? 0))
+                             Amount = s.Total ?? ((s.Gross ?? 0) - (s.CashDiscount ?? 0) + (s.SaleTax ?? 0))
                          }).ToListAsync();
         // Only rows from the month and year of fromDate are kept, so the result holds at most one
         // item whatever toDate spans.
@@ -502,11 +457,16 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
         return result;
     }
 
-    private static double ToMoney(double? value)
+    private static decimal ToMoney(double? value)
+    {
+        return ToMoney((decimal)(value ?? 0d));
+    }
+
+    private static decimal ToMoney(decimal? value)
     {
         // Rounds to whole currency units, with halves moving away from zero: 2.5 becomes 3, −2.5
         // becomes −3, and null becomes 0.
-        return Math.Round(value ?? 0d, 0, MidpointRounding.AwayFromZero);
+        return Math.Round(value ?? 0m, 0, MidpointRounding.AwayFromZero);
     }
     public async Task<IReadOnlyList<CompanyProfileResponse>> GetCompanyProfileAsync(CancellationToken cancellationToken)
     {
@@ -541,19 +501,19 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
         await using var database = _dbContextFactory.CreateDbContext();
         // The account's SlCode is turned into text and must start with "03", and the matching
         // party must be of buyer type.
-        var source = await (from p in (from p in database.PartyAccounts
+        var source = await (from p in (from p in database.Parties
                                        where p.SlCode.ToString().StartsWith("03")
-                                       join s in database.Parties on p.PartyId equals s.PartyId
+                                       join s in database.Parties on p.PCode equals s.PCode
                                        where s.PartyType == AccountingUnitConstants.Buyer
                                        select new
                                        {
-                                           SlName = p.SlName,
+                                           SlName = p.PName,
                                            SlCode = p.SlCode,
-                                           Name = s.Name,
-                                           PartyId = s.PartyId,
+                                           Name = s.PName,
+                                           PartyId = s.PCode,
                                            Address1 = s.Address1,
                                            Address2 = s.Address2,
-                                           Phone = s.Phone,
+                                           Phone = s.Phone1,
                                            GstNo = s.GstNo,
                                            DlNo = s.DlNo
                                        })
@@ -561,9 +521,8 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
                                        where s.InvDate >= fromDate && s.InvDate <= toDate
                                        select new
                                        {
-                                           s.PartyName,
                                            s.InvDate,
-                                           s.PartyId,
+                                           PartyId = s.PCode,
                                            s.Total
                                        }) on p.PartyId equals s.PartyId
                             select new
@@ -616,28 +575,5 @@ public class SalesDataService(IDbContextFactory<PmsDbContext> dbContextFactory, 
             Customers = items
         };
         return returnResult;
-    }
-    public async Task<FrequentlyBoughtTogetherItemsResponse> GetFrequentlyBoughtTogetherItemsAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
-    {
-        // Both identifiers are passed as null to the online service, and the date range is only
-        // echoed back in the response.
-        List<NearToLimitModel> rawItems = await _onlineService.GetNearToLimitAsync(null, null, cancellationToken);
-        return new FrequentlyBoughtTogetherItemsResponse
-        {
-            FromDate = fromDate,
-            ToDate = toDate,
-            Total = rawItems.Count,
-            Items = rawItems.Select((NearToLimitModel x) => new NearToLimitItemResponse
-            {
-                Buyer = x.Buyer,
-                InvoiceDate = x.InvoiceDate,
-                Address = x.Address,
-                Mobile = x.Mobile,
-                GstNo = x.GstNo,
-                DrugLicense = x.DrugLicense,
-                InviceNumber = x.InviceNumber,
-                InvoiceAmount = x.InvoiceAmount
-            }).ToList()
-        };
     }
 }

@@ -10,9 +10,9 @@ namespace PmsAdvanceOnline.Persistence.Services;
 public partial class SalesDataService : ISalesDataService
 {
     public async Task<IReadOnlyList<PartyListItemResponse>> GetPartiesAsync(
-        string? search,
-        int offset,
         int limit,
+        int offset,
+        string? search,
         CancellationToken cancellationToken = default)
     {
         // Each call gets its own context, disposed when the call ends.

@@ -15,7 +15,7 @@ namespace PmsAdvanceOnline.Persistence.Services;
 
 public partial class SalesDataService : ISalesDataService
 {
-    public async Task<PartyDetailResponse?> PartyDetailAsync(int partyCode, CancellationToken cancellationToken)
+    public async Task<PartyDetailResponse?> GetPartyDetailAsync(int partyCode, CancellationToken cancellationToken)
     {
         // The context is created per call and disposed on return. All queries are no-tracking
         // because the data is only read.
@@ -25,7 +25,7 @@ public partial class SalesDataService : ISalesDataService
             from party in dbContext.Parties.AsNoTracking()
             where party.PCode == partyCode
             join district in dbContext.Districts.AsNoTracking()
-                on (int?)party.PartyDistrict equals district.DistrictNo into districtJoin
+                on (int?)party.PartyDistrict equals (int?)district.DistrictNo into districtJoin
             from district in districtJoin.DefaultIfEmpty()
             select new
             {

@@ -11,25 +11,12 @@ namespace PmsAdvanceOnline.Persistence.Services;
 public partial class SalesDataService : ISalesDataService
 {
     /// <summary>
-    /// Returns null when no party matches both the party code and the company code.
-    /// </summary>
-    public async Task<PartyDetailResponse?> GetPartyDetailsAsync(int partyCode, string companyCode, CancellationToken cancellationToken)
-    {
-        await using var dbContext = _dbContextFactory.CreateDbContext();
-
-        return await BuildPartyDetailQuery(dbContext)
-            .AsNoTracking()
-            .Where(x => x.PartyCode == partyCode && x.CompanyCode == companyCode)
-            .FirstOrDefaultAsync(cancellationToken);
-    }
-
-    /// <summary>
     /// Builds the product snapshot, then its batch-level stock. Each batch uses the new sale rate
     /// and new MRP when they are above zero, and otherwise the original values; a batch with a new
     /// MRP of 0 therefore shows the old MRP. Batches are listed with the largest quantity first,
     /// and ties are ordered by batch number.
     /// </summary>
-    public async Task<ProductDetailResponse?> GetProductDetailsAsync(int productCode, CancellationToken cancellationToken)
+    public async Task<ProductDetailResponse?> GetProductDetailAsync(int productCode, CancellationToken cancellationToken)
     {
         await using var dbContext = _dbContextFactory.CreateDbContext();
 
@@ -94,11 +81,11 @@ public partial class SalesDataService : ISalesDataService
     }
 
     /// <summary>
-    /// Sums purchase net values per ledger and product type combination. Both dates are compared by
-    /// calendar day, so a purchase at any time on the last day is included; if fromDate is after
-    /// toDate the result is empty, with a total of 0. The category is the most specific type name
-    /// that is set, checked from level 4 down to level 1. For example, types 1 and 2 set with 3 and
-    /// 4 blank give type 2's name.
+    /// Sums purchase line net values per ledger and product type combination. Both dates are
+    /// compared by calendar day, so a purchase at any time on the last day is included; if fromDate
+    /// is after toDate the result is empty, with a total of 0. The ledger is the purchase's party,
+    /// the category is the product's PCategory and type one its ProdType; the schema holds no
+    /// further type levels, so types two to four are always "--".
     /// </summary>
     public async Task<ProductTypeWisePurchaseSummaryResponse> GetProductTypeWisePurchaseSummaryAsync(
     DateTime fromDate,
@@ -107,48 +94,33 @@ public partial class SalesDataService : ISalesDataService
     {
         await using var dbContext = _dbContextFactory.CreateDbContext();
 
-        // Every join is a left join, so a purchase line with no ledger, product or type row is
-        // still counted under "--" and its value is never dropped from the total.
+        // The ledger and product joins are left joins, so a purchase line with no ledger or
+        // product row is still counted under "--" and its value is never dropped from the total.
         var rows = await (
-            from pu in dbContext.Puchs.AsNoTracking()
+            from pu in dbContext.Purchases.AsNoTracking()
             where pu.InvDate.HasValue
                   && pu.InvDate.Value.Date >= fromDate.Date
                   && pu.InvDate.Value.Date <= toDate.Date
-            join len in dbContext.LEdgers.AsNoTracking()
-                on pu.VrNo equals len.VrNo into lenJoin
+            join pd in dbContext.PurchaseDetails.AsNoTracking()
+                on pu.Sno equals pd.Sno
+            join len in dbContext.Parties.AsNoTracking()
+                on (int?)pu.PCode equals len.PCode into lenJoin
             from len in lenJoin.DefaultIfEmpty()
             join p in dbContext.Products.AsNoTracking()
-                on pu.PNo1 equals p.PNo into pJoin
+                on pd.PNo1 equals p.PNo1 into pJoin
             from p in pJoin.DefaultIfEmpty()
-            join c1 in dbContext.ProductType1Masters.AsNoTracking()
-                on p.PrTyNo1 equals c1.PRTyNo into c1Join
-            from c1 in c1Join.DefaultIfEmpty()
-            join c2 in dbContext.ProductType2Masters.AsNoTracking()
-                on p.PrTyNo2 equals c2.PRTyNo into c2Join
-            from c2 in c2Join.DefaultIfEmpty()
-            join c3 in dbContext.ProductType3Masters.AsNoTracking()
-                on p.PrTyNo3 equals c3.PRTyNo into c3Join
-            from c3 in c3Join.DefaultIfEmpty()
-            join c4 in dbContext.ProductType4Masters.AsNoTracking()
-                on p.PrTyNo4 equals c4.PRTyNo into c4Join
-            from c4 in c4Join.DefaultIfEmpty()
-            let categoryName =
-                !string.IsNullOrWhiteSpace(c4.PRTyN4) ? c4.PRTyN4 :
-                !string.IsNullOrWhiteSpace(c3.PRTyN3) ? c3.PRTyN3 :
-                !string.IsNullOrWhiteSpace(c2.PRTyN2) ? c2.PRTyN2 :
-                !string.IsNullOrWhiteSpace(c1.PRTyN1) ? c1.PRTyN1 :
-                "--"
+            let categoryName = p.PCategory
             select new
             {
                 // Empty or whitespace names become "--" so rows with no matching ledger or type
                 // still group together under one key instead of being split by null versus blank.
-                DebitLedgerName = len != null && !string.IsNullOrWhiteSpace(len.DL) ? len.DL : "--",
+                DebitLedgerName = len != null && !string.IsNullOrWhiteSpace(len.PName) ? len.PName : "--",
                 CategoryName = string.IsNullOrWhiteSpace(categoryName) ? "--" : categoryName,
-                TypeOne = c1 != null && !string.IsNullOrWhiteSpace(c1.PRTyN1) ? c1.PRTyN1 : "--",
-                TypeTwo = c2 != null && !string.IsNullOrWhiteSpace(c2.PRTyN2) ? c2.PRTyN2 : "--",
-                TypeThree = c3 != null && !string.IsNullOrWhiteSpace(c3.PRTyN3) ? c3.PRTyN3 : "--",
-                TypeFour = c4 != null && !string.IsNullOrWhiteSpace(c4.PRTyN4) ? c4.PRTyN4 : "--",
-                NetValue = pu.Net
+                TypeOne = p != null && !string.IsNullOrWhiteSpace(p.ProdType) ? p.ProdType : "--",
+                TypeTwo = "--",
+                TypeThree = "--",
+                TypeFour = "--",
+                NetValue = pd.NetAmount
             }
         ).ToListAsync(cancellationToken);
 
@@ -189,8 +161,8 @@ public partial class SalesDataService : ISalesDataService
     }
 
     /// <summary>
-    /// Sums sales order net amounts per ledger and product type combination over whole calendar
-    /// days, using the same category fallback and "--" placeholders as the purchase summary.
+    /// Sums sale line net amounts per ledger and product type combination over whole calendar
+    /// days, using the same category, type and "--" placeholders as the purchase summary.
     /// </summary>
     public async Task<ProductTypeDemandReportResponse> GetProductTypeDemandReportAsync(
         DateTime fromDate,
@@ -200,49 +172,34 @@ public partial class SalesDataService : ISalesDataService
         await using var dbContext = _dbContextFactory.CreateDbContext();
 
         var rows = await (
-            from so in dbContext.SalesOrders.AsNoTracking()
+            from so in dbContext.Sales.AsNoTracking()
             where so.InvDate.HasValue
                   && so.InvDate.Value.Date >= fromDate.Date
                   && so.InvDate.Value.Date <= toDate.Date
-            join len in dbContext.LEdgers.AsNoTracking()
-                on so.LeNo equals len.LeNo into lenJoin
+            join sd in dbContext.SaleDetails.AsNoTracking()
+                on so.InvNo equals sd.InvNo
+            join len in dbContext.Parties.AsNoTracking()
+                on so.PCode equals len.PCode into lenJoin
             from len in lenJoin.DefaultIfEmpty()
             join p in dbContext.Products.AsNoTracking()
-                on so.ProductNo equals p.PNo into pJoin
+                on sd.PNo1 equals p.PNo1 into pJoin
             from p in pJoin.DefaultIfEmpty()
-            join c1 in dbContext.ProductType1Masters.AsNoTracking()
-                on p.PrTyNo1 equals c1.PRTyNo into c1Join
-            from c1 in c1Join.DefaultIfEmpty()
-            join c2 in dbContext.ProductType2Masters.AsNoTracking()
-                on p.PrTyNo2 equals c2.PRTyNo into c2Join
-            from c2 in c2Join.DefaultIfEmpty()
-            join c3 in dbContext.ProductType3Masters.AsNoTracking()
-                on p.PrTyNo3 equals c3.PRTyNo into c3Join
-            from c3 in c3Join.DefaultIfEmpty()
-            join c4 in dbContext.ProductType4Masters.AsNoTracking()
-                on p.PrTyNo4 equals c4.PRTyNo into c4Join
-            from c4 in c4Join.DefaultIfEmpty()
-            let categoryName =
-                !string.IsNullOrWhiteSpace(c4.PRTyN4) ? c4.PRTyN4 :
-                !string.IsNullOrWhiteSpace(c3.PRTyN3) ? c3.PRTyN3 :
-                !string.IsNullOrWhiteSpace(c2.PRTyN2) ? c2.PRTyN2 :
-                !string.IsNullOrWhiteSpace(c1.PRTyN1) ? c1.PRTyN1 :
-                "--"
+            let categoryName = p.PCategory
             select new
             {
-                // The ledger is matched on LeNo here, whereas the purchase summary matches on
-                // VrNo; both fall back to "--" when no ledger row joins.
-                LedgerName = len != null && !string.IsNullOrWhiteSpace(len.DL) ? len.DL : "--",
+                // The ledger is the sale's party here, whereas the purchase summary uses the
+                // purchase's party; both fall back to "--" when no ledger row joins.
+                LedgerName = len != null && !string.IsNullOrWhiteSpace(len.PName) ? len.PName : "--",
                 CategoryName = string.IsNullOrWhiteSpace(categoryName) ? "--" : categoryName,
-                TypeOne = c1 != null && !string.IsNullOrWhiteSpace(c1.PRTyN1) ? c1.PRTyN1 : "--",
-                TypeTwo = c2 != null && !string.IsNullOrWhiteSpace(c2.PRTyN2) ? c2.PRTyN2 : "--",
-                TypeThree = c3 != null && !string.IsNullOrWhiteSpace(c3.PRTyN3) ? c3.PRTyN3 : "--",
-                TypeFour = c4 != null && !string.IsNullOrWhiteSpace(c4.PRTyN4) ? c4.PRTyN4 : "--",
-                SaleAmount = so.Net
+                TypeOne = p != null && !string.IsNullOrWhiteSpace(p.ProdType) ? p.ProdType : "--",
+                TypeTwo = "--",
+                TypeThree = "--",
+                TypeFour = "--",
+                SaleAmount = sd.NetAmount
             }
         ).ToListAsync(cancellationToken);
 
-        // Grouped in memory after loading all matching order lines; the largest totals come first,
+        // Grouped in memory after loading all matching sale lines; the largest totals come first,
         // with ledger and category breaking ties.
         var grouped = rows
             .GroupBy(x => new

@@ -8,9 +8,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using PmsAdvanceOnline.Application.Abstractions;
-using PmsAdvanceOnline.Contracts.Tenants;
+using PmsAdvanceOnline.Application.Models;
 using PmsAdvanceOnline.Domain.Entities;
-using PmsAdvanceOnline.Persistence.Contexts;
+using PmsAdvanceOnline.Persistence.Database;
 
 namespace PmsAdvanceOnline.Persistence.Services;
 

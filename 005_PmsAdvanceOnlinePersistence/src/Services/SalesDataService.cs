@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using PmsAdvanceOnline.Application.Abstractions;
 using PmsAdvanceOnline.Contracts.Analytics;
 using PmsAdvanceOnline.Domain.Entities;
-using PmsAdvanceOnline.Persistence.DbContexts;
+using PmsAdvanceOnline.Persistence.Database;
 
 namespace PmsAdvanceOnline.Persistence.Services;
 
@@ -15,7 +15,7 @@ public partial class SalesDataService : ISalesDataService
     /// Builds the dashboard from one short-lived context; every query is read-only and awaited in
     /// turn, because a single DbContext does not allow concurrent operations.
     /// </summary>
-    public async Task<AnalyticsOverviewResponse> GetOverviewAsync(CancellationToken cancellationToken = default)
+    public async Task<AnalyticsOverviewResponse> GetAnalyticsOverviewAsync(CancellationToken cancellationToken = default)
     {
         await using var dbContext = _dbContextFactory.CreateDbContext();
         var today = DateTime.Today;
