@@ -1,5 +1,6 @@
 using System.Text;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using PmsAdvanceOnline.Api.Options;
@@ -9,14 +10,18 @@ using PmsAdvanceOnline.Infrastructure;
 using PmsAdvanceOnline.Infrastructure.Options;
 using PmsAdvanceOnline.Persistence;
 
-// The web root is named explicitly so the host creates wwwroot when it is missing. Profile photos
-// are written there at run time and served by the static file middleware.
-var builder = WebApplication.CreateBuilder(new WebApplicationOptions
-{
-    Args = args,
-    WebRootPath = "wwwroot"
-});
+var builder = WebApplication.CreateBuilder(args);
 var configuration = builder.Configuration;
+
+// Profile photos are written under the web root at run time and served by the static file
+// middleware. When no wwwroot folder exists at startup the host leaves the web root unset, so it
+// is created here; a web root given by settings is left as it is.
+if (string.IsNullOrWhiteSpace(builder.Environment.WebRootPath))
+{
+    builder.Environment.WebRootPath = Path.Combine(builder.Environment.ContentRootPath, "wwwroot");
+    Directory.CreateDirectory(builder.Environment.WebRootPath);
+    builder.Environment.WebRootFileProvider = new PhysicalFileProvider(builder.Environment.WebRootPath);
+}
 
 builder.Services.AddApplication();
 builder.Services.AddInfrastructure(configuration);

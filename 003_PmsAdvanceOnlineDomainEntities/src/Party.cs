@@ -29,4 +29,14 @@ public class Party
     public string? PartyType { get; set; }
 
     public string? SlCode { get; set; }
+
+    /// <summary>
+    /// The most the party may owe on credit; null or zero means no limit is set.
+    /// </summary>
+    public double? CreditLimit { get; set; }
+
+    /// <summary>
+    /// What the party owed before its first invoice in this database.
+    /// </summary>
+    public double? OpeningBalance { get; set; }
 }

@@ -119,7 +119,9 @@ CREATE TABLE [Parties] (
     [GstNo] TEXT,
     [DlNo] TEXT,
     [PartyType] TEXT,
-    [SlCode] TEXT
+    [SlCode] TEXT,
+    [CreditLimit] REAL,
+    [OpeningBalance] REAL
 );
 CREATE TABLE [Companies] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -155,4 +157,12 @@ CREATE TABLE [Units] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
     [UnitNo] INTEGER,
     [UnitName] TEXT
+);
+CREATE TABLE [WebOrders] (
+    [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+    [OrderNo] TEXT,
+    [CustId] INTEGER,
+    [OrderDate] TEXT,
+    [Status] TEXT,
+    [Amount] REAL
 );

@@ -28,6 +28,7 @@ public class PmsDbContext : DbContext
     public DbSet<Operator> Operators => Set<Operator>();
     public DbSet<District> Districts => Set<District>();
     public DbSet<Unit> Units => Set<Unit>();
+    public DbSet<WebOrder> WebOrders => Set<WebOrder>();
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
@@ -42,5 +43,6 @@ public class PmsDbContext : DbContext
         modelBuilder.Entity<Operator>().ToTable("Operators");
         modelBuilder.Entity<District>().ToTable("Districts");
         modelBuilder.Entity<Unit>().ToTable("Units");
+        modelBuilder.Entity<WebOrder>().ToTable("WebOrders");
     }
 }

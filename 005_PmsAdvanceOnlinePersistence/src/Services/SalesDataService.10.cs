@@ -81,6 +81,10 @@ public partial class SalesDataService : ISalesDataService
                 });
 
         var totalRevenue = metricsByProduct.Values.Sum(x => x.Revenue);
+        // Shares are taken so that they add up to 100 (see ToSharePercents).
+        var sharesByProduct = metricsByProduct.Keys
+            .Zip(ToSharePercents(metricsByProduct.Values.Select(x => (decimal)x.Revenue).ToList()))
+            .ToDictionary(x => x.First, x => x.Second);
         var today = DateTime.Today;
 
         var rows = products
@@ -121,9 +125,7 @@ public partial class SalesDataService : ISalesDataService
                     CustomerCount = metrics?.CustomerCount ?? 0,
                     QuantitySold = quantitySold,
                     Revenue = ToMoney(metrics?.Revenue),
-                    SalesSharePercent = totalRevenue > 0
-                        ? Math.Round((decimal)((decimal)(metrics?.Revenue ?? 0d) / (decimal)totalRevenue * 100m), 2)
-                        : 0m,
+                    SalesSharePercent = sharesByProduct.TryGetValue(product.ProductCode, out var share) ? share : 0m,
                     LastSaleDate = lastSoldOn,
                     DaysSinceLastSale = daysSinceLastSale,
                     AverageStock = averageStock,

@@ -176,11 +176,11 @@ public partial class SalesDataService : ISalesDataService
     public async Task<HighLowMarginProductUsageResponse> GetHighLowMarginProductUsageAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
-        // The range here uses <= toDate, so when toDate carries a midnight time, later times on
-        // that day fall outside it. Only products with GroupId 1 are joined in.
+        // The range ends before the midnight after toDate, as in the other pieces, so every invoice
+        // time on toDate itself counts. Only products with GroupId 1 are joined in.
         var data = await (from s in BuildSaleLineQuery(database)
                           join product in database.Products on s.ProductCode equals product.PNo1
-                          where s.InvDate >= fromDate && s.InvDate <= toDate && product.GroupId == 1
+                          where s.InvDate >= fromDate && s.InvDate < toDate.AddDays(1) && product.GroupId == 1
                           select new { s.PartyId, ProductId = product.PNo1 ?? 0, ProductName = product.PName, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
         // These totals cover every matching row, not only the ten items returned below.
         double totalQty = data.Sum(x => x.Qty);
@@ -217,7 +217,7 @@ public partial class SalesDataService : ISalesDataService
         await using var database = _dbContextFactory.CreateDbContext();
         var data = await (from s in BuildSaleLineQuery(database)
                           join p in database.Products on s.ProductCode equals p.PNo1
-                          where s.InvDate >= fromDate && s.InvDate <= toDate && p.GroupId == 1
+                          where s.InvDate >= fromDate && s.InvDate < toDate.AddDays(1) && p.GroupId == 1
                           select new { s.BuyerGroup, p.GroupId, ProductName = p.PName, ProductId = p.PNo1, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
         var source = data.GroupBy(x => new { x.BuyerGroup, x.GroupId, x.ProductName, x.ProductId }).Select(g => new
         {
@@ -270,27 +270,24 @@ public partial class SalesDataService : ISalesDataService
     public async Task<HighValueVsHighVolumeCustomersResponse> GetHighValueVsHighVolumeCustomersAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
-        // The second Products join matches every product of the same category. Each sale row is
-        // therefore repeated once per GroupId 1 product in that category before the grouping
-        // below.
+        // One row per sale line of a GroupId 1 product; the range ends before the midnight after
+        // toDate, as in the other pieces, so every invoice time on toDate itself counts.
         var raw = await (from s in BuildSaleLineQuery(database)
                          join p in database.Products on s.ProductCode equals p.PNo1
-                         join prod in database.Products
-                         on p.PCategory equals prod.PCategory
                          where
-                             (s.InvDate >= fromDate && s.InvDate <= toDate)
+                             (s.InvDate >= fromDate && s.InvDate < toDate.AddDays(1))
                              && p.GroupId == 1
-                             && prod.GroupId == 1
-                         select new { s.PartyId, ProductId = prod.PNo1, s.InvDate, s.PartyName, s.PartyAdd1, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
+                         select new { s.PartyId, ProductId = p.PNo1, s.InvNo, s.InvDate, s.PartyName, s.PartyAdd1, s.SaleReturn, s.Qty, s.Total, s.Profit }).ToListAsync();
         // One row per invoice date and party. Name and address come from the first joined row, and
-        // every row in a group shares the PartyId.
+        // every row in a group shares the PartyId. A sale's return is its header's value, repeated
+        // on each of its lines, so it is added once per invoice.
         var source = raw.GroupBy(x => new { x.InvDate, x.PartyId }).Select(g => new
         {
             g.Key.InvDate,
             NumberOfCustomer = g.Key.PartyId,
             PartyName = g.FirstOrDefault().PartyName,
             PartyAdd1 = g.FirstOrDefault().PartyAdd1,
-            Retrun = g.Sum(v => v.SaleReturn),
+            Retrun = g.GroupBy(v => v.InvNo).Sum(i => i.First().SaleReturn),
             Qty = g.Sum(v => v.Qty),
             Total = g.Sum(v => v.Total),
             Profit = g.Sum(v => v.Profit)
@@ -324,7 +321,7 @@ public partial class SalesDataService : ISalesDataService
         await using var database = _dbContextFactory.CreateDbContext();
         var data = await (from s in BuildSaleLineQuery(database)
                           join p in database.Products on s.ProductCode equals p.PNo1
-                          where s.InvDate >= fromDate && s.InvDate <= toDate && p.GroupId == 1
+                          where s.InvDate >= fromDate && s.InvDate < toDate.AddDays(1) && p.GroupId == 1
                           select new
                           {
                               s.PartyId,
@@ -347,7 +344,7 @@ public partial class SalesDataService : ISalesDataService
                      orderby x.Total descending
                      select new LowMarginProductDependenceItemResponse
                      {
-                         ProductCode = 0,
+                         ProductCode = x.ProductId ?? 0,
                          ProductName = x.ProductName,
                          TotalQuantity = x.Qty,
                          TotalInvoiceAmount = x.Total,
@@ -362,7 +359,7 @@ public partial class SalesDataService : ISalesDataService
             TotalQuantity = totalQty,
             TotalProfit = totalProfit,
             TotalInvoiceAmount = totalAmount,
-            BuyerCount = 0,
+            BuyerCount = data.Select(x => x.PartyId).Distinct().Count(),
             Items = items
         };
         return returnResult;
@@ -371,7 +368,7 @@ public partial class SalesDataService : ISalesDataService
     {
         await using var database = _dbContextFactory.CreateDbContext();
         var raw = await (from s in database.Purchases
-                         where s.InvDate >= fromDate && s.InvDate <= toDate
+                         where s.InvDate >= fromDate && s.InvDate < toDate.AddDays(1)
                          select new
                          {
                              // InvDate.Value is reachable here because the range comparison in SQL
@@ -380,9 +377,9 @@ public partial class SalesDataService : ISalesDataService
                              s.InvDate.Value.Month,
                              Amount = s.Total ?? ((s.Gross ?? 0) - (s.CashDiscount ?? 0) + (s.SaleTax ?? 0))
                          }).ToListAsync();
-        // Only rows from the month and year of fromDate are kept, so the result holds at most one
-        // item whatever toDate spans.
-        var filtered = raw.Where(x => x.Month == fromDate.Month && x.Year == fromDate.Year).ToList();
+        // Every month of the range with purchases gets one item, so the 180-day default window
+        // gives about six monthly buckets.
+        var filtered = raw.ToList();
         var source = from x in filtered
                      group x by new
                      {
@@ -518,12 +515,12 @@ public partial class SalesDataService : ISalesDataService
                                            DlNo = s.DlNo
                                        })
                             join s in (from s in database.Sales
-                                       where s.InvDate >= fromDate && s.InvDate <= toDate
+                                       where s.InvDate >= fromDate && s.InvDate < toDate.AddDays(1)
                                        select new
                                        {
                                            s.InvDate,
                                            PartyId = s.PCode,
-                                           s.Total
+                                           Total = s.Total ?? (s.Gross ?? 0d) - (s.CashDiscount ?? 0d) + (s.ProdWiseTax ?? 0d)
                                        }) on p.PartyId equals s.PartyId
                             select new
                             {
@@ -535,7 +532,7 @@ public partial class SalesDataService : ISalesDataService
                                 Balance = s.Total
                             }).ToListAsync(cancellationToken);
         // Rows are merged by party name. Contact details come from the first row, and Balance is
-        // the sum of the sales totals.
+        // the sum of the sales values (Total, else Gross - CashDiscount + ProdWiseTax).
         var data = source.GroupBy(x => x.Party).Select(x =>
         {
             var aggregationData = x.First();

@@ -11,7 +11,8 @@ public partial class SalesDataService
 {
     /// <summary>
     /// One row per product: its code (PNo1), names, rates and stock. Current stock is the sum of
-    /// the product's stock rows; minimum stock is the product's Minimum.
+    /// the product's stock rows; minimum stock is the product's Minimum; stock value is the sum of
+    /// quantity times purchase rate over the stock rows.
     /// </summary>
     private static IQueryable<ProductSnapshot> BuildProductSnapshotQuery(PmsDbContext dbContext)
     {
@@ -37,6 +38,7 @@ public partial class SalesDataService
                    MRP = dbContext.Stocks.Where(x => x.PNo1 == product.PNo1).Max(x => x.NewMrp > 0 ? x.NewMrp : x.Mrp),
                    OpeningStock = 0m,
                    CurrentStock = (decimal)(dbContext.Stocks.Where(x => x.PNo1 == product.PNo1).Sum(x => x.Quantity) ?? 0d),
+                   StockValue = (decimal)(dbContext.Stocks.Where(x => x.PNo1 == product.PNo1).Sum(x => x.Quantity * x.PurchaseRate) ?? 0d),
                    MinimumStock = (decimal)(product.Minimum ?? 0d)
                };
     }
@@ -100,5 +102,6 @@ public partial class SalesDataService
         public decimal OpeningStock { get; set; }
         public decimal CurrentStock { get; set; }
         public decimal MinimumStock { get; set; }
+        public decimal StockValue { get; set; }
     }
 }

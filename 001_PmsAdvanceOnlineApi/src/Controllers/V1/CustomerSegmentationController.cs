@@ -18,19 +18,25 @@ public class CustomerSegmentationController : ControllerBase
     private readonly ICustomerTypeClassificationReportService _customerTypeClassificationReportService;
     private readonly IHighValueVsHighVolumeCustomersReportService _highValueVsHighVolumeCustomersReportService;
     private readonly IPurchaseBehaviourMatrixReportService _purchaseBehaviourMatrixReportService;
+    private readonly IDormantCustomersListReportService _dormantCustomersListReportService;
+    private readonly IOutstandingOverLimitCustomersReportService _outstandingOverLimitCustomersReportService;
 
     public CustomerSegmentationController(
         IActiveNewDormantCustomersReportService activeNewDormantCustomersReportService,
         IDormantChurnRiskCustomersReportService dormantChurnRiskCustomersReportService,
         ICustomerTypeClassificationReportService customerTypeClassificationReportService,
         IHighValueVsHighVolumeCustomersReportService highValueVsHighVolumeCustomersReportService,
-        IPurchaseBehaviourMatrixReportService purchaseBehaviourMatrixReportService)
+        IPurchaseBehaviourMatrixReportService purchaseBehaviourMatrixReportService,
+        IDormantCustomersListReportService dormantCustomersListReportService,
+        IOutstandingOverLimitCustomersReportService outstandingOverLimitCustomersReportService)
     {
         _activeNewDormantCustomersReportService = activeNewDormantCustomersReportService;
         _dormantChurnRiskCustomersReportService = dormantChurnRiskCustomersReportService;
         _customerTypeClassificationReportService = customerTypeClassificationReportService;
         _highValueVsHighVolumeCustomersReportService = highValueVsHighVolumeCustomersReportService;
         _purchaseBehaviourMatrixReportService = purchaseBehaviourMatrixReportService;
+        _dormantCustomersListReportService = dormantCustomersListReportService;
+        _outstandingOverLimitCustomersReportService = outstandingOverLimitCustomersReportService;
     }
 
     /// <summary>
@@ -110,5 +116,21 @@ public class CustomerSegmentationController : ControllerBase
         var result = await _purchaseBehaviourMatrixReportService.GetReportAsync(cancellationToken);
 
         return Ok(result);
+    }
+
+    [HttpGet("dormant-customers-list")]
+    public async Task<ActionResult<PmsAdvanceOnline.Contracts.Reports.DormantCustomersListResponse>> DormantCustomersList(
+        [FromQuery] DateTime? toDate,
+        [FromQuery] int? dormantAfterDays,
+        CancellationToken cancellationToken)
+    {
+        return Ok(await _dormantCustomersListReportService.GetReportAsync(toDate, dormantAfterDays, cancellationToken));
+    }
+
+    [HttpGet("outstanding-over-limit-customers")]
+    public async Task<ActionResult<PmsAdvanceOnline.Contracts.Reports.OutstandingOverLimitCustomersResponse>> OutstandingOverLimitCustomers(
+        CancellationToken cancellationToken)
+    {
+        return Ok(await _outstandingOverLimitCustomersReportService.GetReportAsync(cancellationToken));
     }
 }

@@ -18,17 +18,20 @@ public class CustomerTrendsController : ControllerBase
     private readonly IAverageOrderSizeReportService _averageOrderSizeReportService;
     private readonly IPurchaseFrequencyReportService _purchaseFrequencyReportService;
     private readonly IMonthOnMonthPurchaseTrendReportService _monthOnMonthPurchaseTrendReportService;
+    private readonly ICustomerActivityReportService _customerActivityReportService;
 
     public CustomerTrendsController(
         IRepeatVsNewProductPurchaseRatioReportService repeatVsNewProductPurchaseRatioReportService,
         IAverageOrderSizeReportService averageOrderSizeReportService,
         IPurchaseFrequencyReportService purchaseFrequencyReportService,
-        IMonthOnMonthPurchaseTrendReportService monthOnMonthPurchaseTrendReportService)
+        IMonthOnMonthPurchaseTrendReportService monthOnMonthPurchaseTrendReportService,
+        ICustomerActivityReportService customerActivityReportService)
     {
         _repeatVsNewProductPurchaseRatioReportService = repeatVsNewProductPurchaseRatioReportService;
         _averageOrderSizeReportService = averageOrderSizeReportService;
         _purchaseFrequencyReportService = purchaseFrequencyReportService;
         _monthOnMonthPurchaseTrendReportService = monthOnMonthPurchaseTrendReportService;
+        _customerActivityReportService = customerActivityReportService;
     }
 
     /// <summary>
@@ -84,4 +87,11 @@ public class CustomerTrendsController : ControllerBase
         var response = await _monthOnMonthPurchaseTrendReportService.GetReportAsync(fromDate, toDate, cancellationToken);
         return Ok(response);
     }
+
+    [HttpGet("customer-activity")]
+    public async Task<ActionResult<CustomerActivityReportResponse>> CustomerActivity(
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+        => Ok(await _customerActivityReportService.GetReportAsync(fromDate, toDate, cancellationToken));
 }

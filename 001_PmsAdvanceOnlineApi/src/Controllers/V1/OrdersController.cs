@@ -11,10 +11,12 @@ namespace PmsAdvanceOnline.Api.Controllers.V1;
 public class OrdersController : ControllerBase
 {
     private readonly IOrderReportService _orderReportService;
+    private readonly IAverageOrderValueReportService _averageOrderValueReportService;
 
-    public OrdersController(IOrderReportService orderReportService)
+    public OrdersController(IOrderReportService orderReportService, IAverageOrderValueReportService averageOrderValueReportService)
     {
         _orderReportService = orderReportService;
+        _averageOrderValueReportService = averageOrderValueReportService;
     }
 
     [HttpGet("overview")]
@@ -34,6 +36,16 @@ public class OrdersController : ControllerBase
         CancellationToken cancellationToken)
     {
         var response = await _orderReportService.GetPendingOrdersAsync(fromDate, toDate, cancellationToken);
+        return Ok(response);
+    }
+
+    [HttpGet("average-order-value")]
+    public async Task<ActionResult<AverageOrderValueResponse>> AverageOrderValue(
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+    {
+        var response = await _averageOrderValueReportService.GetReportAsync(fromDate, toDate, cancellationToken);
         return Ok(response);
     }
 }

@@ -31,7 +31,17 @@ public class PartiesController : ControllerBase
     [HttpGet("{partyCode:int}")]
     public async Task<ActionResult<PartyDetailResponse>> Detail(int partyCode, CancellationToken cancellationToken)
     {
-        var item = await _partyService.GetPartyDetailAsync(partyCode, cancellationToken);
+        PartyDetailResponse? item;
+        try
+        {
+            item = await _partyService.GetPartyDetailAsync(partyCode, cancellationToken);
+        }
+        catch (InvalidOperationException ex)
+        {
+            // The service rejects codes of zero or less, as for products: a 400, not a 500.
+            return BadRequest(new { message = ex.Message });
+        }
+
         if (item is null)
         {
             return NotFound(new { message = "Party not found." });

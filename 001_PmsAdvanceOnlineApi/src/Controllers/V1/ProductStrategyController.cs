@@ -18,17 +18,20 @@ public class ProductStrategyController : ControllerBase
     private readonly ICategoryContributionReportService _categoryContributionReportService;
     private readonly IBrandPenetrationReportService _brandPenetrationReportService;
     private readonly ICustomerProductAdoptionCountReportService _customerProductAdoptionCountReportService;
+    private readonly IFrequentlyBoughtTogetherItemsReportService _frequentlyBoughtTogetherItemsReportService;
 
     public ProductStrategyController(
         IProductTypeDemandReportService productTypeDemandReportService,
         ICategoryContributionReportService categoryContributionReportService,
         IBrandPenetrationReportService brandPenetrationReportService,
-        ICustomerProductAdoptionCountReportService customerProductAdoptionCountReportService)
+        ICustomerProductAdoptionCountReportService customerProductAdoptionCountReportService,
+        IFrequentlyBoughtTogetherItemsReportService frequentlyBoughtTogetherItemsReportService)
     {
         _productTypeDemandReportService = productTypeDemandReportService;
         _categoryContributionReportService = categoryContributionReportService;
         _brandPenetrationReportService = brandPenetrationReportService;
         _customerProductAdoptionCountReportService = customerProductAdoptionCountReportService;
+        _frequentlyBoughtTogetherItemsReportService = frequentlyBoughtTogetherItemsReportService;
     }
 
     /// <summary>
@@ -78,6 +81,16 @@ public class ProductStrategyController : ControllerBase
         CancellationToken cancellationToken)
     {
         var response = await _customerProductAdoptionCountReportService.GetReportAsync(fromDate, toDate, cancellationToken);
+        return Ok(response);
+    }
+
+    [HttpGet("frequently-bought-together-items")]
+    public async Task<ActionResult<FrequentlyBoughtTogetherItemsResponse>> FrequentlyBoughtTogetherItems(
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+    {
+        var response = await _frequentlyBoughtTogetherItemsReportService.GetReportAsync(fromDate, toDate, cancellationToken);
         return Ok(response);
     }
 }

@@ -76,7 +76,17 @@ public class ProductsController : ControllerBase
     [HttpGet("{productCode:int}")]
     public async Task<ActionResult<ProductDetailResponse>> Detail(int productCode, CancellationToken cancellationToken)
     {
-        var product = await _productService.GetProductDetailAsync(productCode, cancellationToken);
+        ProductDetailResponse? product;
+        try
+        {
+            product = await _productService.GetProductDetailAsync(productCode, cancellationToken);
+        }
+        catch (InvalidOperationException ex)
+        {
+            // The service rejects codes of zero or less; that is the caller's mistake, a 400.
+            return BadRequest(new { message = ex.Message });
+        }
+
         // A null from the service means no product has this code. The answer is 404 with a message
         // body, not an empty 200.
         if (product is null)

@@ -12,15 +12,21 @@ public class SalesIntelligenceController : ControllerBase
     private readonly ITopCustomersByProductVarietyReportService _topCustomersByProductVarietyReportService;
     private readonly ILimitedRangeCustomerListReportService _limitedRangeCustomerListReportService;
     private readonly ICustomerProductInteractionMatrixReportService _customerProductInteractionMatrixReportService;
+    private readonly ICustomerWiseSalesReportService _customerWiseSalesReportService;
+    private readonly ITopPurchasedSkusReportService _topPurchasedSkusReportService;
 
     public SalesIntelligenceController(
         ITopCustomersByProductVarietyReportService topCustomersByProductVarietyReportService,
         ILimitedRangeCustomerListReportService limitedRangeCustomerListReportService,
-        ICustomerProductInteractionMatrixReportService customerProductInteractionMatrixReportService)
+        ICustomerProductInteractionMatrixReportService customerProductInteractionMatrixReportService,
+        ICustomerWiseSalesReportService customerWiseSalesReportService,
+        ITopPurchasedSkusReportService topPurchasedSkusReportService)
     {
         _topCustomersByProductVarietyReportService = topCustomersByProductVarietyReportService;
         _limitedRangeCustomerListReportService = limitedRangeCustomerListReportService;
         _customerProductInteractionMatrixReportService = customerProductInteractionMatrixReportService;
+        _customerWiseSalesReportService = customerWiseSalesReportService;
+        _topPurchasedSkusReportService = topPurchasedSkusReportService;
     }
 
     [HttpGet("top-customers-by-product-variety")]
@@ -52,4 +58,19 @@ public class SalesIntelligenceController : ControllerBase
         var result = await _customerProductInteractionMatrixReportService.GetReportAsync(fromDate, toDate, cancellationToken);
         return Ok(result);
     }
+
+    [HttpGet("customer-wise-sales")]
+    public async Task<ActionResult<PmsAdvanceOnline.Contracts.Reports.CustomerWiseSalesResponse>> CustomerWiseSales(
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+        => Ok(await _customerWiseSalesReportService.GetReportAsync(fromDate, toDate, cancellationToken));
+
+    [HttpGet("top-purchased-skus")]
+    public async Task<ActionResult<PmsAdvanceOnline.Contracts.Reports.TopPurchasedSkusResponse>> TopPurchasedSkus(
+        [FromQuery] int partyCode,
+        [FromQuery] DateTime? fromDate,
+        [FromQuery] DateTime? toDate,
+        CancellationToken cancellationToken)
+        => Ok(await _topPurchasedSkusReportService.GetReportAsync(partyCode, fromDate, toDate, cancellationToken));
 }
