@@ -47,6 +47,20 @@ builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationSc
             IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(jwt.SigningKey)),
             ClockSkew = TimeSpan.FromSeconds(30)
         };
+        // Refresh tokens carry the same key, issuer and audience; only a token typed "access"
+        // opens [Authorize] endpoints.
+        bearerOptions.Events = new JwtBearerEvents
+        {
+            OnTokenValidated = context =>
+            {
+                if (context.Principal?.FindFirst("typ")?.Value != "access")
+                {
+                    context.Fail("Token is not an access token.");
+                }
+
+                return Task.CompletedTask;
+            }
+        };
     });
 builder.Services.AddAuthorization();
 

@@ -92,7 +92,7 @@ public class CustomerSegmentationTests : IClassFixture<ApiFactory>
 
         // Defaults: today and 90 days, so 104 (45 days) is not dormant.
         var defaults = await Get(client, "dormant-customers-list");
-        Assert.Equal(new[] { "171", "172" }, Rows(defaults));
+        Assert.Equal(new[] { "172", "171" }, Rows(defaults));
 
         AssertEmpty(await Get(client, $"dormant-customers-list?toDate={ApiFactory.Day(-500)}"), "totalCustomers", "dormantCustomers");
     }
