@@ -20,8 +20,6 @@ public class Party
 
     public string? Phone1 { get; set; }
 
-    public string? Email { get; set; }
-
     public string? GstNo { get; set; }
 
     public string? DlNo { get; set; }

@@ -115,7 +115,6 @@ CREATE TABLE [Parties] (
     [State] TEXT,
     [PartyDistrict] INTEGER,
     [Phone1] TEXT,
-    [Email] TEXT,
     [GstNo] TEXT,
     [DlNo] TEXT,
     [PartyType] TEXT,

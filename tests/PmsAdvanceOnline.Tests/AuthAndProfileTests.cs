@@ -35,7 +35,7 @@ public class AuthAndProfileTests : IClassFixture<ApiFactory>
     }
 
     [Fact]
-    public async Task Refresh_gives_a_new_pair_and_the_old_refresh_token_is_then_refused()
+    public async Task Refresh_gives_a_new_pair_and_a_replayed_refresh_token_revokes_the_family()
     {
         var (client, session) = await LoginAsync(_factory);
         var oldRefresh = Token(session, "refreshToken");
@@ -50,6 +50,9 @@ public class AuthAndProfileTests : IClassFixture<ApiFactory>
         var replay = await client.PostAsJsonAsync("/api/v1/auth/refresh", new { refreshToken = oldRefresh });
         Assert.Equal(HttpStatusCode.Unauthorized, replay.StatusCode);
         Assert.Equal("Refresh token is not active.", await MessageAsync(replay));
+        // The replay revokes the whole family, so the token that replaced it stops working too.
+        var later = await client.PostAsJsonAsync("/api/v1/auth/refresh", new { refreshToken = Token(pair, "refreshToken") });
+        Assert.Equal(HttpStatusCode.Unauthorized, later.StatusCode);
     }
 
     [Fact]

@@ -214,7 +214,7 @@ public class ProductReportsTests : IClassFixture<ApiFactory>
     [InlineData("product-strategy/category-contribution-report", "rows", "totalSales")]
     [InlineData("product-strategy/brand-penetration-report", "rows", "activeCustomerCount")]
     [InlineData("product-strategy/customer-product-adoption-count", "results", null)]
-    [InlineData("product-strategy/frequently-bought-together-items", "results", "total")]
+    [InlineData("product-strategy/frequently-bought-together-items", "results", null)]
     [InlineData("market-spread/customer-coverage-by-product-type", "results", null)]
     [InlineData("market-spread/region-wise-product-demand", "regions", "totalSales")]
     [InlineData("growth-opportunity/unpurchased-product-opportunities", "rows", "opportunityCount")]

@@ -113,7 +113,7 @@ public class AuthService : IAuthService
 
         // The new pair is built from the claims in the old token, so user name, role and database
         // are carried over without another database lookup.
-        var tokenPair = _tokenService.CreateTokenPair(user);
+        var tokenPair = _tokenService.CreateTokenPair(user, familyId);
         _refreshTokenStore.Add(tokenPair.RefreshTokenId, tokenPair.FamilyId, user.OperatorId, DateTime.UtcNow.AddHours(8));
         var companyName = await _authDataService.GetCompanyNameAsync(cancellationToken);
 

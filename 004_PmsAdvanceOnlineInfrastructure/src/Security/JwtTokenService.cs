@@ -20,11 +20,11 @@ public class JwtTokenService : ITokenService
         _signingKey = Encoding.UTF8.GetBytes(_options.SigningKey);
     }
 
-    public TokenPair CreateTokenPair(AuthenticatedUser user)
+    public TokenPair CreateTokenPair(AuthenticatedUser user, string? familyId = null)
     {
         var accessTokenId = Guid.NewGuid().ToString("N");
         var refreshTokenId = Guid.NewGuid().ToString("N");
-        var familyId = Guid.NewGuid().ToString("N");
+        familyId ??= Guid.NewGuid().ToString("N");
         var accessExpiresAt = DateTime.UtcNow.AddMinutes(_options.AccessTokenMinutes);
         var refreshExpiresAt = DateTime.UtcNow.AddHours(_options.RefreshTokenHours);
 

@@ -1,6 +1,5 @@
 using PmsAdvanceOnline.Application.Abstractions;
 using PmsAdvanceOnline.Contracts.Analytics;
-using PmsAdvanceOnline.Contracts.Common;
 using PmsAdvanceOnline.Contracts.Purchase;
 using PmsAdvanceOnline.Contracts.Reports;
 using PmsAdvanceOnline.Persistence.Database;

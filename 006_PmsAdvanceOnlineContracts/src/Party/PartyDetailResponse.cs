@@ -3,7 +3,6 @@ namespace PmsAdvanceOnline.Contracts.Party;
 public class PartyDetailResponse
 {
     public int PartyCode { get; set; }
-    public string CompanyCode { get; set; } = string.Empty;
     public string PartyName { get; set; } = string.Empty;
     public string DistrictName { get; set; } = string.Empty;
     public string Address1 { get; set; } = string.Empty;

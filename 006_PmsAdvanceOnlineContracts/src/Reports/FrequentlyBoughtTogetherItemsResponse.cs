@@ -1,13 +1,7 @@
-using PmsAdvanceOnline.Contracts.AdvanceOnline;
-
 namespace PmsAdvanceOnline.Contracts.Reports;
 
 public class FrequentlyBoughtTogetherItemsResponse
 {
-    public DateTime FromDate { get; set; }
-    public DateTime ToDate { get; set; }
-    public int Total { get; set; }
-    public List<NearToLimitItemResponse> Items { get; set; } = new();
     public List<TempFrequentlyBoughtData> Results { get; set; } = new();
 }
 
