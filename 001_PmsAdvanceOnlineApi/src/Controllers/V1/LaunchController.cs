@@ -73,6 +73,7 @@ public class LaunchController : ControllerBase
                     tenant.OfflineSyncRowsUpdated = 0;
                     tenant.OfflineSyncRowsDeleted = 0;
                     tenant.NeedsCompactRepair = false;
+                    _tenantContextAccessor.SetCurrent(tenant);
                 }
 
                 context.OfflineSyncStatus = "completed";
