@@ -149,13 +149,15 @@ public class CustomerTrendsTests : IClassFixture<ApiFactory>
     }
 
     [Fact]
-    public async Task Top_purchased_skus_rank_one_partys_products_by_quantity()
+    public async Task Top_purchased_skus_rank_one_partys_products_by_quantity_and_need_a_party()
     {
         var report = await GetAsync("sales-intelligence/top-purchased-skus?partyCode=103", Month);
 
         Assert.Equal(("Green Cross Pharmacy", 4, 26m, 505m), (report.GetProperty("partyName").GetString(), report.GetProperty("totalProducts").GetInt32(), Number(report, "totalQuantity"), Number(report, "totalValue")));
         var items = report.GetProperty("items").EnumerateArray().Select(x => (x.GetProperty("productCode").GetInt32(), Number(x, "quantity"), Number(x, "value"))).ToList();
         Assert.Equal([(1, 20m, 240m), (6, 3m, 105m), (2, 2m, 60m), (5, 1m, 100m)], items);
+        var client = await _factory.SignInAsync();
+        Assert.Equal(System.Net.HttpStatusCode.BadRequest, (await client.GetAsync("/api/v1/sales-intelligence/top-purchased-skus?partyCode=0")).StatusCode);
     }
 
     [Fact]

@@ -10,7 +10,7 @@ public interface ILaunchService
     /// </summary>
     LaunchContextResponse Initialize(LaunchInitializeRequest request);
 
-    LaunchContextResponse GetCurrent();
+    LaunchContextResponse? GetCurrent();
 
     /// <summary>
     /// The token lifetime is given in minutes by the caller; the interface puts no bound on it, so

@@ -8,7 +8,7 @@ public interface ITopPurchasedSkusReportService
     /// partyCode is required even though the dates are optional, so the report is always scoped to
     /// a single party.
     /// </summary>
-    Task<TopPurchasedSkusResponse> GetReportAsync(
+    Task<TopPurchasedSkusResponse?> GetReportAsync(
         int partyCode,
         DateTime? fromDate,
         DateTime? toDate,

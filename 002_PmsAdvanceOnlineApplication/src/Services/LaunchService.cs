@@ -173,7 +173,7 @@ public class LaunchService : ILaunchService
     /// Returns null when no launch has happened. The context is copied into a response, but
     /// AccdbPath is left out.
     /// </summary>
-    public LaunchContextResponse GetCurrent()
+    public LaunchContextResponse? GetCurrent()
     {
         var context = _tenantContextAccessor.GetCurrent();
         if (context is null)

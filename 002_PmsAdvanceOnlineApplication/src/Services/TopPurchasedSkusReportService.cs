@@ -13,9 +13,10 @@ public class TopPurchasedSkusReportService : ITopPurchasedSkusReportService
     }
 
     /// <summary>
-    /// A party code of zero or less is rejected here rather than sent to the data layer.
+    /// A party code of zero or less yields a completed null result instead of an exception, so
+    /// callers must handle null.
     /// </summary>
-    public Task<TopPurchasedSkusResponse> GetReportAsync(
+    public Task<TopPurchasedSkusResponse?> GetReportAsync(
         int partyCode,
         DateTime? fromDate,
         DateTime? toDate,
@@ -23,7 +24,7 @@ public class TopPurchasedSkusReportService : ITopPurchasedSkusReportService
     {
         if (partyCode <= 0)
         {
-            throw new InvalidOperationException("Valid party code is required.");
+            return Task.FromResult<TopPurchasedSkusResponse?>(null);
         }
 
         // Default window is 30 days inclusive: end minus 29 through end.

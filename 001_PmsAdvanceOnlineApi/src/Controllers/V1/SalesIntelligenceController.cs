@@ -72,5 +72,9 @@ public class SalesIntelligenceController : ControllerBase
         [FromQuery] DateTime? fromDate,
         [FromQuery] DateTime? toDate,
         CancellationToken cancellationToken)
-        => Ok(await _topPurchasedSkusReportService.GetReportAsync(partyCode, fromDate, toDate, cancellationToken));
+    {
+        // The service answers null for a party code of zero or less.
+        var response = await _topPurchasedSkusReportService.GetReportAsync(partyCode, fromDate, toDate, cancellationToken);
+        return response is null ? BadRequest(new { message = "Valid party code is required." }) : Ok(response);
+    }
 }
