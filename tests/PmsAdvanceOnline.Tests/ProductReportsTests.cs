@@ -197,9 +197,14 @@ public class ProductReportsTests : IClassFixture<ApiFactory>
         Assert.Equal(3, products.Count);
         Assert.All(adoption.GetProperty("results").EnumerateArray(), x => Assert.Equal("Medicines", x.GetProperty("productType").GetString()));
 
-        // The given SQL selects no ProductId / ProductCategory2Id, which the code joins on.
-        Assert.Empty(coverage.GetProperty("results").EnumerateArray());
-        Assert.Empty(together.GetProperty("results").EnumerateArray());
+        // B-001 and B-002 each pair a Tablets line with a Syrups line; B-005's Paracetamol stands alone.
+        var pairs = together.GetProperty("results").EnumerateArray()
+            .Select(x => (x.GetProperty("category1").GetString(), x.GetProperty("category2").GetString(), x.GetProperty("frequencyFlag").GetInt32()));
+        Assert.Equal([("Medicines", "Syrups", 2), ("Medicines", "Tablets", 2)], pairs.Order());
+        // City Care Chemist: B-002's two lines, 3 + 2 for 24 + 100.
+        var cityCare = Rows(coverage, "results", "customerName")["City Care Chemist"];
+        Assert.Equal(("Medicines", "Low Repeat", 5m, 124m), (cityCare.GetProperty("productCategory").GetString(), cityCare.GetProperty("loyaltyLevel").GetString(), Dec(cityCare, "totalQuantity"), Dec(cityCare, "totalValue")));
+        Assert.Equal(3, coverage.GetProperty("results").GetArrayLength());
     }
 
     [Theory]

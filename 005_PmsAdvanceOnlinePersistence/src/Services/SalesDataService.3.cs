@@ -29,6 +29,8 @@ public partial class SalesDataService : ISalesDataService
             [B].[BillId],
             [C].[Quantity],
             [C].[Price],
+            [C].[ProductId],
+            [E].[Category2] AS [ProductCategory2Id],
             [G].[Source]
         FROM [BillMaster] AS [B]
         INNER JOIN [BillDetails] AS [C] ON ([B].[BillId] = [C].[BillId])
@@ -324,6 +326,8 @@ public partial class SalesDataService : ISalesDataService
             [F].[Name] AS [CompanyName],
             [C].[Quantity],
             [C].[Price],
+            [C].[ProductId],
+            [E].[Category2] AS [ProductCategory2Id],
             [G].[Source]
         FROM [BillMaster] AS [B]
         INNER JOIN [BillDetails] AS [C] ON ([B].[BillId] = [C].[BillId])
