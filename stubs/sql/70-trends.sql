@@ -26,3 +26,11 @@ INSERT INTO [SaleDetails] ([Id], [InvNo], [PNo1], [Quantity], [Rate], [Amount], 
     (702, 'T702', 71, 5, 200, 1000, 100, 10, 0, 900, 'INS-71', 'Insulin Pen 3ml', 1),
     (703, 'T702', 1, 10, 12, 120, 0, 0, 0, 120, 'PCM-A1', 'Paracetamol 500mg', 2),
     (704, 'T703', 71, 750, 200, 150000, 0, 0, 0, 150000, 'INS-71', 'Insulin Pen 3ml', 1);
+
+-- PB-704 (-420d) is Sun Wholesale's earlier purchase of Vitamin C 500mg, which it buys again on
+-- PB-002 (-15d): 405 days between the two, for the product side of the purchase frequency report.
+INSERT INTO [Purchases] ([Id], [Sno], [InvNo], [InvDate], [PCode], [Gross], [CashDiscount], [SaleTax], [Total], [NoItem]) VALUES
+    (704, '704', 'PB-704', datetime('now', 'localtime', 'start of day', '-420 days', '+10 hours'), 202, 160, 0, 0, 160, 1);
+
+INSERT INTO [PurchaseDetails] ([Id], [Sno], [PNo1], [QtyBilled], [Quantity], [PurchaseRate], [SaleRate], [Mrp], [DiscountAmount], [Tax], [BatchNo], [ExpDate], [Total], [NetAmount], [ProductName]) VALUES
+    (704, '704', 4, 20, 20, 8, 10, 12, 0, 0, 'VTC-D0', '2026-10-01 00:00:00', 160, 160, 'Vitamin C 500mg');

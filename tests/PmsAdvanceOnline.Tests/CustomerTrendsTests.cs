@@ -68,6 +68,22 @@ public class CustomerTrendsTests : IClassFixture<ApiFactory>
     }
 
     [Fact]
+    public async Task Purchase_frequency_lists_each_item_with_the_parties_that_bought_it()
+    {
+        // PB-704 (202: 4, -420d), PB-003 (201: 2, -40d), PB-002 (202: 3 and 4, -15d), PB-001 (201: 1, -3d).
+        var report = await GetAsync("customer-trends/purchase-frequency-report", $"fromDate={ApiFactory.Day(-420)}&toDate={ApiFactory.Day(0)}");
+
+        var products = report.GetProperty("products").EnumerateArray().ToDictionary(x => x.GetProperty("itemName").GetString()!);
+        Assert.Equal((4, 5), (report.GetProperty("totalProducts").GetInt32(), report.GetProperty("totalTransactions").GetInt32()));
+        Assert.Equal(5, products.Values.Sum(x => x.GetProperty("totalTransactions").GetInt32()));
+        var vitaminC = products["Vitamin C 500mg"].GetProperty("customers").EnumerateArray().Single();
+        Assert.Equal((202, "Sun Wholesale", 2), (vitaminC.GetProperty("partyId").GetInt32(), vitaminC.GetProperty("customerName").GetString(), vitaminC.GetProperty("totalPurchases").GetInt32()));
+        Assert.Equal([405], vitaminC.GetProperty("daysBetweenPurchases").EnumerateArray().Select(x => x.GetInt32()));
+        var paracetamol = products["Paracetamol 500mg"].GetProperty("customers").EnumerateArray().Single();
+        Assert.Equal((201, JsonValueKind.Null), (paracetamol.GetProperty("partyId").GetInt32(), paracetamol.GetProperty("daysBetweenPurchases").ValueKind));
+    }
+
+    [Fact]
     public async Task Month_on_month_trend_sums_the_purchases_of_each_month_of_the_range()
     {
         var report = await GetAsync("customer-trends/month-on-month-purchase-trend", $"fromDate={ApiFactory.Day(-45)}&toDate={ApiFactory.Day(0)}");

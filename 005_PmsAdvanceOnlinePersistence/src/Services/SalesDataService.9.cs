@@ -171,12 +171,18 @@ public partial class SalesDataService : ISalesDataService
             });
         }
 
+        // The product side: each item with the parties that bought it, over the same range.
+        var productPart = await GetPurchaseFrequencyByProductAsync(fromDateValue, toExclusiveDate, cancellationToken);
+
         return new Contracts.Reports.PurchaseFrequencyReportResponse
         {
             GeneratedAtUtc = DateTime.UtcNow,
             FromDate = fromDateValue,
             ToDate = toDateValue,
             TotalCustomers = customerSummaries.Count,
+            TotalProducts = productPart?.TotalProducts ?? 0,
+            TotalTransactions = productPart?.TotalTransactions ?? 0,
+            Products = productPart?.Products ?? [],
             TotalOrders = orders.Select(x => x.InvoiceNo).Distinct(StringComparer.OrdinalIgnoreCase).Count(),
             RepeatOrderingCustomers = repeatCustomerCount,
             AverageDaysBetweenOrders = Math.Round(averageDaysBetweenOrders, 2, MidpointRounding.AwayFromZero),
