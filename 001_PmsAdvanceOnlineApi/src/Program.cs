@@ -65,7 +65,6 @@ builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationSc
 builder.Services.AddAuthorization();
 
 builder.Services.Configure<OfflineRuntimeOptions>(configuration.GetSection("OfflineRuntime"));
-builder.Services.Configure<TrialOptions>(configuration.GetSection("Trial"));
 builder.Services.AddSingleton<ProfilePhotoStorage>();
 // The tracker is a singleton so a job started by one request can be polled by later ones.
 builder.Services.AddSingleton<IOfflineSyncProgressTracker, OfflineSyncProgressTracker>();

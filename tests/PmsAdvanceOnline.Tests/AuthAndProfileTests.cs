@@ -2,9 +2,9 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
+using PmsAdvanceOnline.Api.Services;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
 
@@ -88,25 +88,34 @@ public class AuthAndProfileTests : IClassFixture<ApiFactory>
         Assert.Equal("Tenant context is missing. Launch the app first.", await MessageAsync(early));
     }
 
-    [Theory]
-    [InlineData(-40, 30, false, 0, "Trial has expired.")]
-    [InlineData(0, 30, true, 30, "Trial is active. 30 day(s) remaining.")]
-    [InlineData(-10, 365, true, 20, "Trial is active. 20 day(s) remaining.")]
-    [InlineData(5, 30, false, 0, "Trial has not started yet.")]
-    public async Task License_status_reports_the_trial_state_that_the_settings_give(int startOffset, int days, bool active, int remaining, string message)
+    [Fact]
+    public async Task License_status_counts_the_trial_from_the_first_day_recorded_beside_the_program()
     {
-        var factory = _factory.WithWebHostBuilder(builder => builder
-            .UseSetting("Trial:StartDate", DateTime.UtcNow.Date.AddDays(startOffset).ToString("yyyy-MM-dd"))
-            .UseSetting("Trial:Days", days.ToString()));
-        var (client, session) = await LoginAsync(factory);
+        var record = Path.Combine(AppContext.BaseDirectory, TrialAccessService.StartRecordFileName);
+        var saved = File.Exists(record) ? File.ReadAllText(record) : null;
+        File.Delete(record);
+        try
+        {
+            var (client, session) = await LoginAsync(_factory);
+            var first = await (await SendAsync(client, Status, Token(session, "accessToken"))).Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal((true, 30, 30, "Trial is active. 30 day(s) remaining."), (first.GetProperty("isActive").GetBoolean(), first.GetProperty("daysRemaining").GetInt32(), first.GetProperty("trialDays").GetInt32(), first.GetProperty("message").GetString()));
+            Assert.Equal(DateTime.UtcNow.ToString("yyyy-MM-dd"), File.ReadAllText(record));
 
-        var response = await SendAsync(client, Status, Token(session, "accessToken"));
-        var status = await response.Content.ReadFromJsonAsync<JsonElement>();
-
-        Assert.Equal(active, status.GetProperty("isActive").GetBoolean());
-        Assert.Equal(remaining, status.GetProperty("daysRemaining").GetInt32());
-        Assert.Equal(30, status.GetProperty("trialDays").GetInt32());
-        Assert.Equal(message, status.GetProperty("message").GetString());
+            File.WriteAllText(record, DateTime.UtcNow.Date.AddDays(-31).ToString("yyyy-MM-dd"));
+            var later = await (await SendAsync(client, Status, Token(session, "accessToken"))).Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal((false, 0, "Trial has expired."), (later.GetProperty("isActive").GetBoolean(), later.GetProperty("daysRemaining").GetInt32(), later.GetProperty("message").GetString()));
+        }
+        finally
+        {
+            if (saved == null)
+            {
+                File.Delete(record);
+            }
+            else
+            {
+                File.WriteAllText(record, saved);
+            }
+        }
     }
 
     [Fact]

@@ -1,48 +1,45 @@
-using Microsoft.Extensions.Options;
-using PmsAdvanceOnline.Api.Options;
+using System.Globalization;
 
 namespace PmsAdvanceOnline.Api.Services;
 
 /// <summary>
-/// Works out the trial state from the "Trial" settings each time it is asked, so the answer is
-/// always as of now.
+/// The trial begins on the first day the program runs on this machine. That day is recorded once,
+/// in a file beside the program's own binaries, and read back each time the state is asked, so the
+/// answer is always as of now and no setting moves the start.
 /// </summary>
 public class TrialAccessService : ITrialAccessService
 {
     /// <summary>
-    /// Upper bound on the trial length, so the Days setting can shorten the trial but never extend
-    /// it beyond this.
+    /// The file, in AppContext.BaseDirectory, that holds the first day as yyyy-MM-dd.
     /// </summary>
-    private const int MaxTrialDays = 30;
+    public const string StartRecordFileName = "trial-start.txt";
 
-    private readonly IOptions<TrialOptions> _options;
-
-    public TrialAccessService(IOptions<TrialOptions> options)
-    {
-        _options = options;
-    }
+    private const int TrialDays = 30;
 
     public TrialAccessStatus GetStatus()
     {
-        var options = _options.Value;
-        var trialDays = Math.Clamp(options.Days, 0, MaxTrialDays);
         var today = DateTime.UtcNow.Date;
+        var recordPath = Path.Combine(AppContext.BaseDirectory, StartRecordFileName);
+        if (!File.Exists(recordPath))
+        {
+            File.WriteAllText(recordPath, today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        }
 
-        // Without a start date there is no trial period to be inside of.
-        if (options.StartDate is null)
+        // A record that cannot be read does not start the trial again.
+        if (!DateTime.TryParseExact(File.ReadAllText(recordPath).Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var startDate))
         {
             return new TrialAccessStatus
             {
                 IsActive = false,
-                TrialDays = trialDays,
+                TrialDays = TrialDays,
                 Message = "Trial start date is not configured."
             };
         }
 
-        var startDate = options.StartDate.Value.Date;
-        var expiresOn = startDate.AddDays(trialDays);
+        var expiresOn = startDate.AddDays(TrialDays);
 
-        // A start date in the future does not open the trial early or lengthen it.
+        // A recorded day in the future (the clock was set back) does not open the trial early or
+        // lengthen it.
         if (startDate > today)
         {
             return new TrialAccessStatus
@@ -50,7 +47,7 @@ public class TrialAccessService : ITrialAccessService
                 IsActive = false,
                 StartDate = startDate,
                 ExpiresOn = expiresOn,
-                TrialDays = trialDays,
+                TrialDays = TrialDays,
                 Message = "Trial has not started yet."
             };
         }
@@ -62,7 +59,7 @@ public class TrialAccessService : ITrialAccessService
             IsActive = isActive,
             StartDate = startDate,
             ExpiresOn = expiresOn,
-            TrialDays = trialDays,
+            TrialDays = TrialDays,
             DaysRemaining = daysRemaining,
             Message = isActive
                 ? $"Trial is active. {daysRemaining} day(s) remaining."
