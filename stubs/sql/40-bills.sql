@@ -13,13 +13,14 @@ INSERT INTO [CompanyMaster] VALUES (1, 'Apex Medical Stores'), (2, 'City Care Ch
 INSERT INTO [EnquiryMaster] VALUES (1, 'Walk-in'), (2, 'Online');
 INSERT INTO [CustomerMaster] VALUES ('P1', 1, 1), ('P2', 2, 2), ('P3', 3, 2);
 INSERT INTO [CategoryMaster] VALUES (1, 'Medicines'), (2, 'Devices');
-INSERT INTO [HeadOfRevenueMaster] VALUES (1, 'Tablets', 3), (2, 'Syrups', 3), (3, 'Service', 4);
+-- Head of revenue ids equal no product id, so a join that mixes the two keys finds nothing.
+INSERT INTO [HeadOfRevenueMaster] VALUES (11, 'Tablets', 3), (12, 'Syrups', 3), (13, 'Service', 4);
 INSERT INTO [ProductMaster] VALUES
-    (1, 'Paracetamol 500mg', 1, 1),
-    (2, 'Cough Syrup 100ml', 1, 2),
-    (3, 'Vitamin C 500mg', 1, 1),
-    (4, 'AMC', 1, 3),
-    (5, 'BP Monitor', 2, 1);
+    (1, 'Paracetamol 500mg', 1, 11),
+    (2, 'Cough Syrup 100ml', 1, 12),
+    (3, 'Vitamin C 500mg', 1, 11),
+    (4, 'AMC', 1, 13),
+    (5, 'BP Monitor', 2, 11);
 
 -- B-003 is a bill of type A and B-004 has pass type N: the report SQL leaves both out.
 INSERT INTO [BillMaster] VALUES

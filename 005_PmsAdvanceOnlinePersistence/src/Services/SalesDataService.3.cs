@@ -384,17 +384,16 @@ public partial class SalesDataService : ISalesDataService
                 r1.CompanyName,
                 r1.Quantity,
                 r1.Price,
+                r1.ProductId,
                 r1.ProductCategory2Id,
                 r1.Source,
                 ProductCategory1Name = c.Name
             }).ToList();
 
-        // This join matches on ProductCategory2Id against the product-keyed list, not on ProductId
-        // as the frequently-bought report does.
         var result3 =
            (from r1 in result2
             join c in productCategory2
-            on r1.ProductCategory2Id equals c.Id
+            on r1.ProductId equals c.Id
             select new
             {
                 r1.Date,
