@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using PmsAdvanceOnline.Application.Abstractions;
 using PmsAdvanceOnline.Application.Models;
@@ -58,6 +59,20 @@ public class LaunchTests : IClassFixture<ApiFactory>
         Assert.Equal("Launch token is expired.", await InitializeErrorAsync(expired));
         Assert.Equal("Launch token signature is invalid.", await InitializeErrorAsync(tampered));
         Assert.Equal("Launch token format is invalid.", await InitializeErrorAsync("not-a-token"));
+    }
+
+    [Fact]
+    public async Task Debug_token_lives_an_hour_at_most_and_only_in_development()
+    {
+        var request = new { databaseName = ApiFactory.DatabaseName, minutesToLive = 100000 };
+        var response = await _factory.CreateClient().PostAsJsonAsync("/api/v1/launch/debug-token", request);
+        var token = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("launchToken").GetString()!;
+
+        Assert.True(_factory.Services.GetRequiredService<ILaunchTokenService>().TryRead(token, out var payload, out _));
+        Assert.InRange(payload.ExpiresAtUtc, DateTime.UtcNow.AddMinutes(59), DateTime.UtcNow.AddMinutes(60));
+        using var production = _factory.WithWebHostBuilder(b => b.UseEnvironment("Production"));
+        var refused = await production.CreateClient().PostAsJsonAsync("/api/v1/launch/debug-token", request);
+        Assert.Equal(HttpStatusCode.NotFound, refused.StatusCode);
     }
 
     private async Task<string?> InitializeErrorAsync(string token)

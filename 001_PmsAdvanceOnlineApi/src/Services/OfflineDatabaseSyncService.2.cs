@@ -634,8 +634,8 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
                     await connection.DisposeAsync();
 
                     // Only lock and sharing errors, matched by message text, are retried; any
-                    // other failure moves straight to the next provider after one attempt's delay
-                    // is skipped. The last attempt never waits.
+                    // other failure moves straight to the next provider. The last attempt never
+                    // waits.
                     var shouldRetry = attempt < maxAttempts && IsRetryableAccessError(ex);
                     if (shouldRetry)
                     {
@@ -651,6 +651,10 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
                             provider,
                             delayMs);
                         await Task.Delay(delayMs, cancellationToken);
+                    }
+                    else
+                    {
+                        break;
                     }
                 }
             }

@@ -80,7 +80,7 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
 
         if (value is DateTime dateTimeValue && IsDateTimeSqlType(sqlType))
         {
-            return ShouldClampToLegacySqlDateTime(targetSqlType)
+            return ShouldClampToLegacySqlDateTime(sqlType)
                 ? (string.Equals(sqlType, "smalldatetime", StringComparison.OrdinalIgnoreCase)
                     ? ClampToSqlSmallDateTimeRange(dateTimeValue)
                     : ClampToSqlDateTimeRange(dateTimeValue))
@@ -88,9 +88,15 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
         }
         else if (value is DateTimeOffset dateTimeOffsetValue)
         {
+            // A datetimeoffset column keeps the value with its offset.
+            if (string.Equals(sqlType, "datetimeoffset", StringComparison.OrdinalIgnoreCase))
+            {
+                return dateTimeOffsetValue;
+            }
+
             var converted = dateTimeOffsetValue.DateTime;
-            // The offset is dropped. Only the clock time as written is kept, so 10:00+02:00
-            // becomes 10:00.
+            // For other columns the offset is dropped. Only the clock time as written is kept, so
+            // 10:00+02:00 becomes 10:00.
             return ShouldClampToLegacySqlDateTime(sqlType)
                 ? (string.Equals(sqlType, "smalldatetime", StringComparison.OrdinalIgnoreCase)
                     ? ClampToSqlSmallDateTimeRange(converted)
@@ -239,7 +245,8 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
     /// <summary>
     /// Parses text as a decimal, first with the invariant culture and then with the current one,
     /// and cuts off the fraction toward zero. For example, "-7.9" becomes -7. Values beyond the
-    /// long range make Convert.ToInt64 throw, and the method then returns false.
+    /// long range or the target type's range make the conversion throw, and the method then
+    /// returns false.
     /// </summary>
     private static bool TryConvertIntegerText(string text, string targetSqlType, out object? value)
     {
@@ -263,9 +270,9 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
 
             value = targetSqlType switch
             {
-                "tinyint" => (decimal)(byte)signedValue,
-                "smallint" => (decimal)(short)signedValue,
-                "int" => (decimal)(int)signedValue,
+                "tinyint" => (decimal)checked((byte)signedValue),
+                "smallint" => (decimal)checked((short)signedValue),
+                "int" => (decimal)checked((int)signedValue),
                 "bigint" => signedValue,
                 "numeric" => roundedValue,
                 "decimal" => roundedValue,

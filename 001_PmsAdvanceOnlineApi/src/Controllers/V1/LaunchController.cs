@@ -24,6 +24,7 @@ public class LaunchController : ControllerBase
     private readonly IOfflineSyncProgressTracker _syncProgressTracker;
     private readonly IServiceScopeFactory _serviceScopeFactory;
     private readonly ILogger<LaunchController> _logger;
+    private const int MaxDebugTokenMinutes = 60;
 
     public LaunchController(
         ILaunchService launchService,
@@ -214,14 +215,20 @@ public class LaunchController : ControllerBase
         return Ok(current);
     }
 
+    // Debug tokens are issued only in the Development environment, and live an hour at most.
     [AllowAnonymous]
     [HttpPost("debug-token")]
-    public ActionResult<object> CreateDebugToken([FromBody] DebugLaunchTokenRequest request)
+    public ActionResult<object> CreateDebugToken([FromBody] DebugLaunchTokenRequest request, [FromServices] IWebHostEnvironment environment)
     {
+        if (!environment.IsDevelopment())
+        {
+            return NotFound();
+        }
+
         var token = _launchService.CreateDebugToken(
             request.DatabaseName.Trim(),
             string.IsNullOrWhiteSpace(request.DisplayName) ? request.DatabaseName.Trim() : request.DisplayName.Trim(),
-            request.MinutesToLive <= 0 ? 5 : request.MinutesToLive);
+            request.MinutesToLive <= 0 ? 5 : Math.Min(request.MinutesToLive, MaxDebugTokenMinutes));
 
         return Ok(new
         {
