@@ -4,7 +4,7 @@ public class JwtOptions
 {
     public string Issuer { get; set; } = "PmsAdvanceOnline";
     public string Audience { get; set; } = "PmsAdvanceOnline.Client";
-    public string SigningKey { get; set; } = "CHANGE_THIS_TO_A_LONG_RANDOM_SECRET_KEY_32CHARS_MIN";
+    public string SigningKey { get; set; } = string.Empty;
     public int AccessTokenMinutes { get; set; } = 15;
     public int RefreshTokenHours { get; set; } = 8;
 }

@@ -86,12 +86,18 @@ public class DatabaseAccessPolicy : IDatabaseAccessPolicy
         AddNormalizedRoot(candidateRoots, AppContext.BaseDirectory);
 
         var hasFolderSegment = !string.IsNullOrEmpty(Path.GetDirectoryName(normalized));
-        var fileNameOnly = hasFolderSegment ? normalized : Path.GetFileName(normalized);
+        var fileNameOnly = hasFolderSegment ? Path.GetFileName(normalized) : normalized;
         var checkedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+        // A relative path is kept inside the root it is joined to.
         foreach (var root in candidateRoots)
         {
-            checkedPaths.Add(Path.GetFullPath(Path.Combine(root, normalized)));
+            var combinedPath = Path.GetFullPath(Path.Combine(root, normalized));
+            if (IsPathUnderRoot(combinedPath, root))
+            {
+                checkedPaths.Add(combinedPath);
+            }
+
             checkedPaths.Add(Path.GetFullPath(Path.Combine(root, fileNameOnly)));
         }
 

@@ -13,8 +13,10 @@ public class PasswordVerifier : IPasswordVerifier
             return false;
         }
 
+        // A stored value flagged as encrypted is never compared as plain text, so the stored value
+        // itself does not sign in.
         var provided = providedPassword ?? string.Empty;
-        if (string.Equals(provided, storedPassword, StringComparison.Ordinal))
+        if (isEncrypted != 1 && string.Equals(provided, storedPassword, StringComparison.Ordinal))
         {
             return true;
         }
