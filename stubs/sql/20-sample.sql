@@ -60,6 +60,9 @@ INSERT INTO [Sales] ([Id], [InvNo], [InvDate], [PCode], [Gross], [CashDiscount],
     (7, 'S007', datetime('now', 'localtime', 'start of day', '-100 days', '+10 hours'), 104, 40, 0, 0, 40, 1, 'CASH'),
     (8, 'S008', datetime('now', 'localtime', 'start of day', '-1 days', '+10 hours'), 103, 120, 20, 5, NULL, 1, 'CASH');
 
+-- S004 went out with a driver.
+UPDATE [Sales] SET [DriverName] = 'Ravi Patil', [DriverMobile] = '9822000111' WHERE [InvNo] = 'S004';
+
 INSERT INTO [SaleDetails] ([Id], [InvNo], [PNo1], [Quantity], [Rate], [Amount], [Discount], [Tax], [NetAmount], [BatchNo], [ProductName], [RecPos]) VALUES
     (1, 'S001', 1, 10, 12, 120, 0, 0, 120, 'PCM-A1', 'Paracetamol 500mg', 1),
     (2, 'S001', 3, 2, 50, 100, 0, 0, 100, 'CSY-C1', 'Cough Syrup 100ml', 2),

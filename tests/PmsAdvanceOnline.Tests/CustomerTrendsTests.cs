@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Microsoft.Data.Sqlite;
 
 namespace PmsAdvanceOnline.Tests;
 
@@ -65,6 +66,29 @@ public class CustomerTrendsTests : IClassFixture<ApiFactory>
         Assert.Equal((3, 6, 3), (report.GetProperty("totalCustomers").GetInt32(), report.GetProperty("totalOrders").GetInt32(), report.GetProperty("repeatOrderingCustomers").GetInt32()));
         Assert.Equal((10.67m, 9m), (Number(report, "averageDaysBetweenOrders"), Number(report, "medianDaysBetweenOrders")));
         Assert.Equal(18m, Number(Row(report.GetProperty("customerHighlights"), "customerCode", 102), "averageDaysBetweenOrders"));
+
+        // Two invoices of 104 on one day add a repeat customer with no gap, which leaves the
+        // average and median as they were.
+        Execute("INSERT INTO [Sales] ([InvNo], [InvDate], [PCode], [Total]) VALUES ('S901', datetime('now', 'localtime', 'start of day', '-7 days', '+9 hours'), 104, 50), ('S902', datetime('now', 'localtime', 'start of day', '-7 days', '+15 hours'), 104, 60)");
+        try
+        {
+            var sameDay = await GetAsync("customer-trends/purchase-frequency-report", Month);
+            Assert.Equal((4, 4), (sameDay.GetProperty("totalCustomers").GetInt32(), sameDay.GetProperty("repeatOrderingCustomers").GetInt32()));
+            Assert.Equal((10.67m, 9m), (Number(sameDay, "averageDaysBetweenOrders"), Number(sameDay, "medianDaysBetweenOrders")));
+        }
+        finally
+        {
+            Execute("DELETE FROM [Sales] WHERE [InvNo] IN ('S901', 'S902')");
+        }
+    }
+
+    private void Execute(string sql)
+    {
+        using var connection = new SqliteConnection($"Data Source={Path.Combine(_factory.Folder, ApiFactory.DatabaseName + ".db")}");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        command.ExecuteNonQuery();
     }
 
     [Fact]

@@ -85,6 +85,7 @@ public class SalesAndOrdersTests : IClassFixture<ApiFactory>
             Assert.Equal(new[] { "Paracetamol 500mg", "Amoxicillin 250mg", "Azithromycin 500mg" }, Texts(lines, "productName"));
             Assert.Equal(new[] { "STRIP", "STRIP", "BOX" }, Texts(lines, "packingName"));
             Assert.Equal(new DateTime(2028, 1, 1), lines[0].GetProperty("expiryDate").GetDateTime());
+            Assert.Equal(("Ravi Patil", "9822000111"), (invoice.GetProperty("driverName").GetString(), invoice.GetProperty("driverMobile").GetString()));
         }
 
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/api/v1/sales/invoices/S999")).StatusCode);

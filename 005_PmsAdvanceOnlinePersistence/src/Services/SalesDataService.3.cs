@@ -487,9 +487,9 @@ public partial class SalesDataService : ISalesDataService
             sqlBaseBillInfo, cancellationToken, parameters);
 
         // For each bill row, date2 is the date of the same customer's next strictly later bill, or
-        // null for the customer's last bill. Bills on the same day skip ahead to the next later
-        // date. Each row rescans the whole result, so the cost grows with the square of the row
-        // count.
+        // null for the customer's last bill, which adds no gap to the average. Bills on the same
+        // day skip ahead to the next later date. Each row rescans the whole result, so the cost
+        // grows with the square of the row count.
         return new()
         {
             Results = [.. from r in result
@@ -509,7 +509,7 @@ public partial class SalesDataService : ISalesDataService
                          CustomerName = grp.Key.customerName,
                          LastActivityDate = grp.Max(x => x.date1),
                          LastPurchaseDate = grp.Max(x=>x.date1),
-                         DaysDifferenceBetweenActivity = grp.Average(x => x.date2.HasValue? (x.date2.Value-x.date1).TotalDays:0),
+                         DaysDifferenceBetweenActivity = grp.Average(x => x.date2.HasValue? (x.date2.Value-x.date1).TotalDays:(double?)null) ?? 0,
                          TotalNumberOfQuantity = grp.Sum(x=>x.r.Quantity),
                          TotalBillCount = grp.GroupBy(g=>g.r.BillNumber).ToList().Count,
                          CustomerSource = grp.Select(x=>x.r.Source).FirstOrDefault()

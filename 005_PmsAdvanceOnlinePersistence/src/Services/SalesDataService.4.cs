@@ -136,8 +136,9 @@ public partial class SalesDataService : ISalesDataService
         int total = await grouped.CountAsync(cancellationToken);
         // Ranks come from each row's position in the descending NetTotal order and are set before
         // the "Walk In Customers" row is removed. The remaining ranks can skip a number: if that
-        // row sat second, the output ranks run 1, 3, 4.
-        IQueryable<CustomerReportItemResponse> ranked = grouped.Select((CustomerReportItemResponse item, int index) => new
+        // row sat second, the output ranks run 1, 3, 4. The database cannot number rows in a
+        // Select, so the ordered rows are loaded first and ranked in memory.
+        IQueryable<CustomerReportItemResponse> ranked = (await grouped.ToListAsync(cancellationToken)).AsQueryable().Select((CustomerReportItemResponse item, int index) => new
         {
             Item = item,
             Rank = index + 1
@@ -163,7 +164,7 @@ public partial class SalesDataService : ISalesDataService
         {
             ranked = ranked.Take(limit);
         }
-        List<CustomerReportItemResponse> items = await ranked.ToListAsync(cancellationToken);
+        List<CustomerReportItemResponse> items = ranked.ToList();
         CustomerReportResponse result = new CustomerReportResponse
         {
             FromDate = fromDate,

@@ -87,11 +87,12 @@ public partial class SalesDataService : ISalesDataService
             .ToList();
 
         // OrderCount counts distinct invoice numbers, but the day gaps use distinct dates, so two
-        // invoices on one day make a customer "repeat" while their average stays zero.
+        // invoices on one day make a customer "repeat" while their average stays zero. The overall
+        // average and median skip such zero averages, as the segment averages do.
         var repeatCustomers = customerSummaries.Where(x => x.OrderCount > 1).ToList();
         var repeatCustomerCount = repeatCustomers.Count;
-        var averageDaysBetweenOrders = repeatCustomers.Count > 0 ? repeatCustomers.Average(x => x.AverageDaysBetweenOrders) : decimal.Zero;
-        var sortedDays = repeatCustomers.Select(x => x.AverageDaysBetweenOrders).OrderBy(x => x).ToList();
+        var sortedDays = repeatCustomers.Select(x => x.AverageDaysBetweenOrders).Where(x => x > 0).OrderBy(x => x).ToList();
+        var averageDaysBetweenOrders = sortedDays.Count > 0 ? sortedDays.Average() : decimal.Zero;
         var medianDaysBetweenOrders = decimal.Zero;
         if (sortedDays.Count > 0)
         {
