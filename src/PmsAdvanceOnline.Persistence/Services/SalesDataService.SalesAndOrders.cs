@@ -10,7 +10,7 @@ namespace PmsAdvanceOnline.Persistence.Services;
 
 /// <summary>
 /// The sales summary, the purchase register, the dashboard overview and the web order reports.
-/// Ranges are half-open like the other pieces: InvDate (or OrderDate) from fromDate up to the
+/// Ranges are half-open like the other reports: InvDate (or OrderDate) from fromDate up to the
 /// midnight after toDate.
 /// </summary>
 public partial class SalesDataService : ISalesDataService

@@ -308,7 +308,7 @@ public partial class SalesDataService
 
     /// <summary>
     /// Sales with a date and an invoice number, in [from, toExclusive) where a bound is given,
-    /// left-joined to their party as the pieces do: a missing party names the customer "Customer
+    /// left-joined to their party as the other reports do: a missing party names the customer "Customer
     /// {code}", or "Unknown Customer" (code 0) when the sale has no code.
     /// </summary>
     private static async Task<List<CustomerSaleRow>> ReadCustomerSalesAsync(

@@ -5,7 +5,7 @@ using PmsAdvanceOnline.Persistence.Database;
 namespace PmsAdvanceOnline.Persistence.Services;
 
 /// <summary>
-/// Helpers shared by the pieces of SalesDataService.
+/// Helpers shared by the partial files of SalesDataService.
 /// </summary>
 public partial class SalesDataService
 {

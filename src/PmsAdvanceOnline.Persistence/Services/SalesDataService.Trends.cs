@@ -7,7 +7,7 @@ namespace PmsAdvanceOnline.Persistence.Services;
 
 /// <summary>
 /// The customer trend, sales intelligence and scheme discount reports. Ranges are half-open like
-/// the other pieces: InvDate from fromDate up to the midnight after toDate. An invoice's value is
+/// the other reports: InvDate from fromDate up to the midnight after toDate. An invoice's value is
 /// its Total when stored, otherwise Gross - CashDiscount + ProdWiseTax; a line's value is its
 /// NetAmount, else its Amount, else quantity times rate. A missing party code becomes customer 0.
 /// </summary>

@@ -177,7 +177,7 @@ public partial class SalesDataService : ISalesDataService
     public async Task<HighLowMarginProductUsageResponse> GetHighLowMarginProductUsageAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
         await using var database = _dbContextFactory.CreateDbContext();
-        // The range ends before the midnight after toDate, as in the other pieces, so every invoice
+        // The range ends before the midnight after toDate, as in the other reports, so every invoice
         // time on toDate itself counts. Only products with GroupId 1 are joined in.
         var data = await (from s in BuildSaleLineQuery(database)
                           join product in database.Products on s.ProductCode equals product.PNo1
@@ -272,7 +272,7 @@ public partial class SalesDataService : ISalesDataService
     {
         await using var database = _dbContextFactory.CreateDbContext();
         // One row per sale line of a GroupId 1 product; the range ends before the midnight after
-        // toDate, as in the other pieces, so every invoice time on toDate itself counts.
+        // toDate, as in the other reports, so every invoice time on toDate itself counts.
         var raw = await (from s in BuildSaleLineQuery(database)
                          join p in database.Products on s.ProductCode equals p.PNo1
                          where
