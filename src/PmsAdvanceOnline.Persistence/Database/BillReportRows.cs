@@ -8,7 +8,7 @@ namespace PmsAdvanceOnline.Persistence.Database;
 /// <summary>
 /// One bill line of the base bill query.
 /// </summary>
-public class SqlQueryResultType1
+public class BillLineRow
 {
     public DateTime Date { get; set; }
     public int CompanyId { get; set; }
@@ -26,7 +26,7 @@ public class SqlQueryResultType1
 /// <summary>
 /// One bill, product and category pair per bill date, with Quantity and Price summed.
 /// </summary>
-public class SqlQueryResultType2
+public class DatedBillProductRow
 {
     public DateTime Date { get; set; }
     public int CompanyId { get; set; }
@@ -43,7 +43,7 @@ public class SqlQueryResultType2
 /// <summary>
 /// One bill, product and category pair, with Quantity and Price summed.
 /// </summary>
-public class SqlQueryResultType3
+public class BillProductRow
 {
     public int CompanyId { get; set; }
     public string CompanyName { get; set; } = string.Empty;
@@ -59,7 +59,7 @@ public class SqlQueryResultType3
 /// <summary>
 /// One bill per company, bill number, date and source, with Quantity and Price summed.
 /// </summary>
-public class SqlQueryResultType4
+public class BillTotalRow
 {
     public int CompanyId { get; set; }
     public string CompanyName { get; set; } = string.Empty;

@@ -54,7 +54,7 @@ public partial class SalesDataService : ISalesDataService
         // Each call creates its own context, and it is disposed when the method returns.
         await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
-        var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType1>(
+        var billLines = await pmsDbContext.QuerySqlRawAsync<BillLineRow>(
             sqlBaseBillInfo, cancellationToken, parameters);
 
         // This is restricted to CategoryId 1, so every Category1Name in this report is that single
@@ -84,8 +84,8 @@ public partial class SalesDataService : ISalesDataService
 
        // The inner join keeps only bill lines whose product appears in the CategoryId 1 list. All
        // other lines drop out of the report.
-       var result2 =
-           (from r1 in result
+       var billLinesWithCategory1 =
+           (from r1 in billLines
             join c in productCategory1
             on r1.ProductId equals c.Id
             select new
@@ -106,8 +106,8 @@ public partial class SalesDataService : ISalesDataService
 
        // The inner join again drops lines whose product has no head-of-revenue entry under parent
        // 3. Only products present in both lists survive.
-       var result3 =
-          (from r1 in result2
+       var billLinesWithCategories =
+          (from r1 in billLinesWithCategory1
            join c in productCategory2
            on r1.ProductId equals c.Id
            select new
@@ -129,8 +129,8 @@ public partial class SalesDataService : ISalesDataService
 
         // Find items purchased together frequently
         var frequentlyBoughtTogetherItems =
-            from r1 in result3
-            join r2 in result3 on r1.BillId equals r2.BillId
+            from r1 in billLinesWithCategories
+            join r2 in billLinesWithCategories on r1.BillId equals r2.BillId
             where r1.ProductCategory2Id != r2.ProductCategory2Id
             group new { r1.Category1Name, r1.Category2Name } by new { r1.Category1Name, r1.Category2Name } into g
             select new
@@ -205,7 +205,7 @@ public partial class SalesDataService : ISalesDataService
 
         await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
-        var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType3>(
+        var result = await pmsDbContext.QuerySqlRawAsync<BillProductRow>(
             sqlBaseBillInfo, cancellationToken, parameters);
 
         // A product whose bills carry different sources for the same company still ends in one
@@ -285,7 +285,7 @@ public partial class SalesDataService : ISalesDataService
 
         await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
-        var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType2>(
+        var result = await pmsDbContext.QuerySqlRawAsync<DatedBillProductRow>(
             sqlBaseBillInfo, cancellationToken, parameters);
 
         return new()
@@ -349,7 +349,7 @@ public partial class SalesDataService : ISalesDataService
 
         await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
-        var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType1>(
+        var billLines = await pmsDbContext.QuerySqlRawAsync<BillLineRow>(
             sqlBaseBillInfo, cancellationToken, parameters);
 
         string sqlProductCategory1Query = @"
@@ -373,8 +373,8 @@ public partial class SalesDataService : ISalesDataService
         var productCategory2 = await pmsDbContext.QuerySqlRawAsync<ProductCategoryData>(sqlProductCategory2Query, cancellationToken);
 
         // Lines whose product is outside the CategoryId 1 list are dropped here.
-        var result2 =
-           (from r1 in result
+        var billLinesWithCategory1 =
+           (from r1 in billLines
             join c in productCategory1
             on r1.ProductId equals c.Id
             select new
@@ -390,8 +390,8 @@ public partial class SalesDataService : ISalesDataService
                 ProductCategory1Name = c.Name
             }).ToList();
 
-        var result3 =
-           (from r1 in result2
+        var billLinesWithCategories =
+           (from r1 in billLinesWithCategory1
             join c in productCategory2
             on r1.ProductId equals c.Id
             select new
@@ -409,7 +409,7 @@ public partial class SalesDataService : ISalesDataService
 
         // Each group holds one company's lines in one category. PurchaseCount therefore counts
         // bill lines, not bills, so a single bill with three lines counts 3.
-        var customerProductCategoryDetails = from r in result3
+        var customerProductCategoryDetails = from r in billLinesWithCategories
                                              group r by new
                                              {
                                                  r.CompanyId,
@@ -483,19 +483,19 @@ public partial class SalesDataService : ISalesDataService
 
         await using PmsDbContext pmsDbContext = _dbContextFactory.CreateDbContext();
 
-        var result = await pmsDbContext.QuerySqlRawAsync<SqlQueryResultType4>(
+        var result = await pmsDbContext.QuerySqlRawAsync<BillTotalRow>(
             sqlBaseBillInfo, cancellationToken, parameters);
 
-        // For each bill row, date2 is the date of the same customer's next strictly later bill, or
-        // null for the customer's last bill, which adds no gap to the average. Bills on the same
-        // day skip ahead to the next later date. Each row rescans the whole result, so the cost
-        // grows with the square of the row count.
+        // For each bill row, nextBillDate is the date of the same customer's next strictly later
+        // bill, or null for the customer's last bill, which adds no gap to the average. Bills on
+        // the same day skip ahead to the next later date. Each row rescans the whole result, so
+        // the cost grows with the square of the row count.
         return new()
         {
             Results = [.. from r in result
-                     let date1 = r.Date
-                     let date2 = result.Where(x => r.CompanyId == x.CompanyId && x.Date > r.Date).OrderBy(x => x.Date).FirstOrDefault()?.Date
-                     group new { r, date1, date2 } by new
+                     let billDate = r.Date
+                     let nextBillDate = result.Where(x => r.CompanyId == x.CompanyId && x.Date > r.Date).OrderBy(x => x.Date).FirstOrDefault()?.Date
+                     group new { r, billDate, nextBillDate } by new
                      {
                          // Companies are grouped by both id and name. If one id ever carries two
                          // names, it yields two output rows.
@@ -507,9 +507,9 @@ public partial class SalesDataService : ISalesDataService
                      {
                          CustomerId = grp.Key.customerId,
                          CustomerName = grp.Key.customerName,
-                         LastActivityDate = grp.Max(x => x.date1),
-                         LastPurchaseDate = grp.Max(x=>x.date1),
-                         DaysDifferenceBetweenActivity = grp.Average(x => x.date2.HasValue? (x.date2.Value-x.date1).TotalDays:(double?)null) ?? 0,
+                         LastActivityDate = grp.Max(x => x.billDate),
+                         LastPurchaseDate = grp.Max(x=>x.billDate),
+                         DaysDifferenceBetweenActivity = grp.Average(x => x.nextBillDate.HasValue? (x.nextBillDate.Value-x.billDate).TotalDays:(double?)null) ?? 0,
                          TotalNumberOfQuantity = grp.Sum(x=>x.r.Quantity),
                          TotalBillCount = grp.GroupBy(g=>g.r.BillNumber).ToList().Count,
                          CustomerSource = grp.Select(x=>x.r.Source).FirstOrDefault()
