@@ -2,10 +2,10 @@ namespace PmsAdvanceOnline.Contracts.Reports;
 
 public class CustomerProductInteractionMatrixResponse
 {
-    public List<TempCutomerProductInteractionMatrixData> Results { get; set; } = new();
+    public List<TempCustomerProductInteractionMatrixData> Results { get; set; } = new();
 }
 
-public class TempCutomerProductInteractionMatrixData
+public class TempCustomerProductInteractionMatrixData
 {
     public int CustomerId { get; set; }
     public string CustomerName { get; set; } = string.Empty;

@@ -221,7 +221,7 @@ public partial class SalesDataService : ISalesDataService
                             r.Category1Name,
                             r.Category2Name,
                         } into grp
-                        select new TempCutomerProductInteractionMatrixData
+                        select new TempCustomerProductInteractionMatrixData
                         {
                             ProductName = grp.Key.ProductName,
                             CustomerId = grp.Key.CompanyId,
