@@ -264,9 +264,9 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
 
         try
         {
-            var roundedValue = decimal.Truncate(decimalValue);
+            var truncatedValue = decimal.Truncate(decimalValue);
             // The fraction has already been cut off, so no rounding happens in this conversion.
-            var signedValue = Convert.ToInt64(roundedValue, CultureInfo.InvariantCulture);
+            var signedValue = Convert.ToInt64(truncatedValue, CultureInfo.InvariantCulture);
 
             value = targetSqlType switch
             {
@@ -274,8 +274,8 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
                 "smallint" => (decimal)checked((short)signedValue),
                 "int" => (decimal)checked((int)signedValue),
                 "bigint" => signedValue,
-                "numeric" => roundedValue,
-                "decimal" => roundedValue,
+                "numeric" => truncatedValue,
+                "decimal" => truncatedValue,
                 _ => signedValue
             };
 
@@ -410,9 +410,9 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
             return false;
         }
 
-        if (double.TryParse(sourceText, NumberStyles.Any, CultureInfo.InvariantCulture, out var doubleValueDouble))
+        if (double.TryParse(sourceText, NumberStyles.Any, CultureInfo.InvariantCulture, out var parsedDouble))
         {
-            normalizedValue = doubleValueDouble;
+            normalizedValue = parsedDouble;
             return true;
         }
 
@@ -422,17 +422,17 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
             return true;
         }
 
-        if (double.TryParse(sourceText, NumberStyles.Any, CultureInfo.CurrentCulture, out doubleValueDouble))
+        if (double.TryParse(sourceText, NumberStyles.Any, CultureInfo.CurrentCulture, out parsedDouble))
         {
-            normalizedValue = doubleValueDouble;
+            normalizedValue = parsedDouble;
             return true;
         }
 
         // Comma group separators are removed as a last numeric try. For example, "1,234.5" becomes
         // 1234.5.
-        if (double.TryParse(sourceText.Replace(",", string.Empty), NumberStyles.Any, CultureInfo.InvariantCulture, out doubleValueDouble))
+        if (double.TryParse(sourceText.Replace(",", string.Empty), NumberStyles.Any, CultureInfo.InvariantCulture, out parsedDouble))
         {
-            normalizedValue = doubleValueDouble;
+            normalizedValue = parsedDouble;
             return true;
         }
 

@@ -36,11 +36,11 @@ public class PmsDbContextFactory : IDbContextFactory<PmsDbContext>
                 throw new InvalidOperationException("Offline Access mode requires a resolved ACCDB path.");
             }
 
-            var sqlserverOptionsBuilderForEf = new DbContextOptionsBuilder<PmsDbContext>()
+            var accessOptionsBuilderForEf = new DbContextOptionsBuilder<PmsDbContext>()
                 .UseJet(BuildOfflineAccessConnectionString(options, tenantContext.AccdbPath))
                 .EnableDetailedErrors()
                 .EnableSensitiveDataLogging(false);
-            return new PmsDbContext(sqlserverOptionsBuilderForEf.Options, isAccessProvider: true);
+            return new PmsDbContext(accessOptionsBuilderForEf.Options, isAccessProvider: true);
         }
 
         if (string.Equals(options.Provider, "Sqlite", StringComparison.OrdinalIgnoreCase))
@@ -64,7 +64,7 @@ public class PmsDbContextFactory : IDbContextFactory<PmsDbContext>
         if (isOfflineMode)
         {
             connectionString.TrustServerCertificate = options.OfflineTrustServerCertificate;
-            connectionString.Encrypt = (SqlConnectionEncryptOption)options.OfflineEncrypt;
+            connectionString.Encrypt = options.OfflineEncrypt;
             connectionString.IntegratedSecurity = options.OfflineUseWindowsAuthentication;
 
             if (!options.OfflineUseWindowsAuthentication)
@@ -78,7 +78,7 @@ public class PmsDbContextFactory : IDbContextFactory<PmsDbContext>
             connectionString.UserID = options.UserId;
             connectionString.Password = options.Password;
             connectionString.TrustServerCertificate = options.TrustServerCertificate;
-            connectionString.Encrypt = (SqlConnectionEncryptOption)options.Encrypt;
+            connectionString.Encrypt = options.Encrypt;
         }
 
         var sqlServerOptionsBuilderForEf = new DbContextOptionsBuilder<PmsDbContext>()

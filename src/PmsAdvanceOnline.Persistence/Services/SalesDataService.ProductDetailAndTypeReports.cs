@@ -103,9 +103,9 @@ public partial class SalesDataService : ISalesDataService
                   && pu.InvDate.Value.Date <= toDate.Date
             join pd in dbContext.PurchaseDetails.AsNoTracking()
                 on pu.Sno equals pd.Sno
-            join len in dbContext.Parties.AsNoTracking()
-                on (int?)pu.PCode equals len.PCode into lenJoin
-            from len in lenJoin.DefaultIfEmpty()
+            join ledger in dbContext.Parties.AsNoTracking()
+                on (int?)pu.PCode equals ledger.PCode into ledgerJoin
+            from ledger in ledgerJoin.DefaultIfEmpty()
             join p in dbContext.Products.AsNoTracking()
                 on pd.PNo1 equals p.PNo1 into pJoin
             from p in pJoin.DefaultIfEmpty()
@@ -114,7 +114,7 @@ public partial class SalesDataService : ISalesDataService
             {
                 // Empty or whitespace names become "--" so rows with no matching ledger or type
                 // still group together under one key instead of being split by null versus blank.
-                DebitLedgerName = len != null && !string.IsNullOrWhiteSpace(len.PName) ? len.PName : "--",
+                DebitLedgerName = ledger != null && !string.IsNullOrWhiteSpace(ledger.PName) ? ledger.PName : "--",
                 CategoryName = string.IsNullOrWhiteSpace(categoryName) ? "--" : categoryName,
                 TypeOne = p != null && !string.IsNullOrWhiteSpace(p.ProdType) ? p.ProdType : "--",
                 TypeTwo = "--",
@@ -178,9 +178,9 @@ public partial class SalesDataService : ISalesDataService
                   && so.InvDate.Value.Date <= toDate.Date
             join sd in dbContext.SaleDetails.AsNoTracking()
                 on so.InvNo equals sd.InvNo
-            join len in dbContext.Parties.AsNoTracking()
-                on so.PCode equals len.PCode into lenJoin
-            from len in lenJoin.DefaultIfEmpty()
+            join ledger in dbContext.Parties.AsNoTracking()
+                on so.PCode equals ledger.PCode into ledgerJoin
+            from ledger in ledgerJoin.DefaultIfEmpty()
             join p in dbContext.Products.AsNoTracking()
                 on sd.PNo1 equals p.PNo1 into pJoin
             from p in pJoin.DefaultIfEmpty()
@@ -189,7 +189,7 @@ public partial class SalesDataService : ISalesDataService
             {
                 // The ledger is the sale's party here, whereas the purchase summary uses the
                 // purchase's party; both fall back to "--" when no ledger row joins.
-                LedgerName = len != null && !string.IsNullOrWhiteSpace(len.PName) ? len.PName : "--",
+                LedgerName = ledger != null && !string.IsNullOrWhiteSpace(ledger.PName) ? ledger.PName : "--",
                 CategoryName = string.IsNullOrWhiteSpace(categoryName) ? "--" : categoryName,
                 TypeOne = p != null && !string.IsNullOrWhiteSpace(p.ProdType) ? p.ProdType : "--",
                 TypeTwo = "--",
