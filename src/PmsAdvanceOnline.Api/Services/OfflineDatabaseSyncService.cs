@@ -133,8 +133,7 @@ public partial class OfflineDatabaseSyncService : IOfflineDatabaseSyncService
             return null;
         }
 
-        var reusableResult = await TryReuseLaunchSyncAsync(tenant, cancellationToken);
-        return reusableResult;
+        return await TryReuseLaunchSyncAsync(tenant, cancellationToken);
     }
 
     public async Task<OfflineSyncResult> SyncCurrentOfflineTenantAsync(CancellationToken cancellationToken)

@@ -44,8 +44,7 @@ public partial class SalesDataService : ISalesDataService
         }
         // Missing totals or discounts count as zero. A Total of 1000 with a null discount gives a
         // NetTotal of 1000.
-        var items = await sales.Select(x => new InvoiceListItemResponse{InvoiceNo = x.InvNo,InvoiceDate = x.InvDate,PartyName = database.Parties.Where(p => p.PCode == x.PCode).Select(p => p.PName).FirstOrDefault(),BuyerGroup = x.BuyerGroup,TransportType = x.TCode,TotalQty = database.SaleDetails.Where(d => d.InvNo == x.InvNo).Sum(d => d.Quantity),GrossTotal = x.Total,Discount = x.CashDiscount,NetTotal = (x.Total ?? 0) - (x.CashDiscount ?? 0),Tax = x.ProdWiseTax}).ToListAsync(cancellationToken);
-        return items;
+        return await sales.Select(x => new InvoiceListItemResponse{InvoiceNo = x.InvNo,InvoiceDate = x.InvDate,PartyName = database.Parties.Where(p => p.PCode == x.PCode).Select(p => p.PName).FirstOrDefault(),BuyerGroup = x.BuyerGroup,TransportType = x.TCode,TotalQty = database.SaleDetails.Where(d => d.InvNo == x.InvNo).Sum(d => d.Quantity),GrossTotal = x.Total,Discount = x.CashDiscount,NetTotal = (x.Total ?? 0) - (x.CashDiscount ?? 0),Tax = x.ProdWiseTax}).ToListAsync(cancellationToken);
     }
     public async Task<InvoicePrintResponse?> GetInvoicePrintAsync(string invoiceNo, CancellationToken cancellationToken)
     {
@@ -165,14 +164,13 @@ public partial class SalesDataService : ISalesDataService
             ranked = ranked.Take(limit);
         }
         List<CustomerReportItemResponse> items = ranked.ToList();
-        CustomerReportResponse result = new CustomerReportResponse
+        return new CustomerReportResponse
         {
             FromDate = fromDate,
             ToDate = toDate,
             Total = total,
             Items = items
         };
-        return result;
     }
     public async Task<HighLowMarginProductUsageResponse> GetHighLowMarginProductUsageAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
@@ -201,7 +199,7 @@ public partial class SalesDataService : ISalesDataService
                                 ProfitAmount = x.Profit
                             }).Take(10);
         List<HighLowMarginProductUsageItemResponse> items = filteredData.ToList();
-        HighLowMarginProductUsageResponse result = new HighLowMarginProductUsageResponse
+        return new HighLowMarginProductUsageResponse
         {
             FromDate = fromDate,
             ToDate = toDate,
@@ -211,7 +209,6 @@ public partial class SalesDataService : ISalesDataService
             ProductCount = items.Count,
             Items = items
         };
-        return result;
     }
     public async Task<HighMarginProductBuyerGroupResponse> GetHighMarginProductBuyerGroupAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
@@ -308,14 +305,13 @@ public partial class SalesDataService : ISalesDataService
                               Profit = g.Profit
                           };
         var items = orderedData.ToList();
-        var returnResult = new HighValueVsHighVolumeCustomersResponse
+        return new HighValueVsHighVolumeCustomersResponse
         {
             FromDate = ((DateTimeOffset)fromDate).DateTime,
             ToDate = ((DateTimeOffset)toDate).DateTime,
             CustomerCount = items.Count,
             Items = items
         };
-        return returnResult;
     }
     public async Task<LowMarginProductDependenceResponse> GetLowMarginProductDependenceAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
@@ -353,7 +349,7 @@ public partial class SalesDataService : ISalesDataService
                      };
 
         var items = source.Take(10).ToList();
-        var returnResult = new LowMarginProductDependenceResponse
+        return new LowMarginProductDependenceResponse
         {
             FromDate = fromDate,
             ToDate = toDate,
@@ -363,7 +359,6 @@ public partial class SalesDataService : ISalesDataService
             BuyerCount = data.Select(x => x.PartyId).Distinct().Count(),
             Items = items
         };
-        return returnResult;
     }
     public async Task<MonthOnMonthPurchaseTrendResponse> GetMonthOnMonthPurchaseTrendAsync(DateTime fromDate, DateTime toDate, CancellationToken cancellationToken)
     {
@@ -395,13 +390,12 @@ public partial class SalesDataService : ISalesDataService
                          Amount = y.Sum(v => v.Amount)
                      };
         var items = source.OrderByDescending(x => x.Year).ThenByDescending(x => x.Month).ToList();
-        var returnResult = new MonthOnMonthPurchaseTrendResponse
+        return new MonthOnMonthPurchaseTrendResponse
         {
             FromDate = fromDate,
             ToDate = toDate,
             Items = items
         };
-        return returnResult;
     }
     public async Task<List<TrendPoint>> GetMonthlySalesTrendAsync(int months, CancellationToken cancellationToken)
     {
@@ -566,12 +560,11 @@ public partial class SalesDataService : ISalesDataService
                           Balance = item.Item.Balance
                       };
         List<LimitedRangeCustomerListItemResponse> items = source2.ToList();
-        LimitedRangeCustomerListResponse returnResult = new LimitedRangeCustomerListResponse
+        return new LimitedRangeCustomerListResponse
         {
             FromDate = fromDate,
             ToDate = toDate,
             Customers = items
         };
-        return returnResult;
     }
 }

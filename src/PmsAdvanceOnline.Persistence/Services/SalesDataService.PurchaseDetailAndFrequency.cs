@@ -68,7 +68,7 @@ public partial class SalesDataService : ISalesDataService
 
         // Null header values become fallbacks: a missing date shows today's date and a missing
         // party shows "MÜŞTERİ", so the response never holds null for these.
-        var response = new PurchaseDetailResponse
+        return new PurchaseDetailResponse
         {
             InvoiceNo = purchase.InvNo ?? "N/A",
             InvoiceDate = purchase.InvDate?.ToString("dd.MM.yyyy") ?? DateTime.Today.ToString("dd.MM.yyyy"),
@@ -100,8 +100,6 @@ public partial class SalesDataService : ISalesDataService
             RoundingAmount = (decimal)(purchase.Total - ((purchase.Gross ?? 0) - (purchase.CashDiscount ?? 0) + (purchase.SaleTax ?? 0)) ?? 0),
             VatRate = (purchase.Gross ?? 0) - (purchase.CashDiscount ?? 0) > 0 ? (decimal)((purchase.SaleTax ?? 0) * 100 / ((purchase.Gross ?? 0) - (purchase.CashDiscount ?? 0))) : 0,
         };
-
-        return response;
     }
 
   
