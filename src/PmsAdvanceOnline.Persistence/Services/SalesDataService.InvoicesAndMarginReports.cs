@@ -121,9 +121,9 @@ public partial class SalesDataService : ISalesDataService
             BuyerGroup = x.Key.BuyerGroup,
             PartyCode = x.Key.PartyCode,
             InvoiceCount = x.Count(),
-            GrossTotal = x.Sum((Sale item) => item.Total),
-            Discount = x.Sum((Sale item) => item.CashDiscount),
-            NetTotal = x.Sum((Sale item) => (double?)(((double?)item.Total ?? 0.0) - (item.CashDiscount ?? 0.0)))
+            GrossTotal = x.Sum(item => item.Total),
+            Discount = x.Sum(item => item.CashDiscount),
+            NetTotal = x.Sum(item => (double?)((item.Total ?? 0.0) - (item.CashDiscount ?? 0.0)))
         }).OrderByDescending(x => x.NetTotal);
         if (!string.IsNullOrWhiteSpace(search))
         {
@@ -137,7 +137,7 @@ public partial class SalesDataService : ISalesDataService
         // the "Walk In Customers" row is removed. The remaining ranks can skip a number: if that
         // row sat second, the output ranks run 1, 3, 4. The database cannot number rows in a
         // Select, so the ordered rows are loaded first and ranked in memory.
-        IQueryable<CustomerReportItemResponse> ranked = (await grouped.ToListAsync(cancellationToken)).AsQueryable().Select((CustomerReportItemResponse item, int index) => new
+        IQueryable<CustomerReportItemResponse> ranked = (await grouped.ToListAsync(cancellationToken)).AsQueryable().Select((item, index) => new
         {
             Item = item,
             Rank = index + 1
@@ -223,7 +223,7 @@ public partial class SalesDataService : ISalesDataService
             GroupId = g.Key.GroupId,
             ProductName = g.Key.ProductName,
             ProductId = g.Key.ProductId,
-            Sum = g.Sum(v => v.SaleReturn),
+            SaleReturn = g.Sum(v => v.SaleReturn),
             Qty = g.Sum(v => v.Qty),
             Total = g.Sum(v => v.Total),
             Profit = g.Sum(v => v.Profit)
@@ -261,7 +261,7 @@ public partial class SalesDataService : ISalesDataService
                     TotalProductSalesAmount = totalProductSalesAmount,
                     Products = products
                 };
-            }).OrderByDescending((HighMarginProductBuyerGroupItemResponse x) => x.TotalProductSalesAmount)
+            }).OrderByDescending(x => x.TotalProductSalesAmount)
                 .ToList()
         };
     }
@@ -375,8 +375,7 @@ public partial class SalesDataService : ISalesDataService
                          }).ToListAsync();
         // Every month of the range with purchases gets one item, so the 180-day default window
         // gives about six monthly buckets.
-        var filtered = raw.ToList();
-        var source = from x in filtered
+        var source = from x in raw
                      group x by new
                      {
                          x.Year,
@@ -432,11 +431,11 @@ public partial class SalesDataService : ISalesDataService
         for (int i = 0; i < months; i++)
         {
             DateTime d = start.AddMonths(i);
-            string key2 = d.ToString("yyyy-MM");
+            string monthKey = d.ToString("yyyy-MM");
 
             // Months with no sales still get a point with value 0, so the result always has
             // exactly `months` entries when months is positive.
-            if (!monthSums.TryGetValue(key2, out double sum))
+            if (!monthSums.TryGetValue(monthKey, out double sum))
                 sum = 0;
 
             result.Add(new TrendPoint
@@ -543,7 +542,7 @@ public partial class SalesDataService : ISalesDataService
         }).Where(x => x.Balance > 300000.0).OrderByDescending(s => s.Balance).ToList();
         // As in the customer report, ranks are assigned before the walk-in row is removed, so
         // numbering can skip one.
-        var source2 = from item in data.Select((x, i) => new
+        var ranked = from item in data.Select((x, i) => new
         {
             Item = x,
             Rank = i + 1
@@ -559,7 +558,7 @@ public partial class SalesDataService : ISalesDataService
                           DLNo = item.Item.DLNo,
                           Balance = item.Item.Balance
                       };
-        List<LimitedRangeCustomerListItemResponse> items = source2.ToList();
+        List<LimitedRangeCustomerListItemResponse> items = ranked.ToList();
         return new LimitedRangeCustomerListResponse
         {
             FromDate = fromDate,
