@@ -75,7 +75,7 @@ public partial class SalesDataService : ISalesDataService
                 .AsNoTracking()
                 .Where(detail => detail.InvNo != null && invoiceNos.Contains(detail.InvNo))
                 .GroupBy(detail => detail.InvNo!)
-                .Select(group => new { InvoiceNo = group.Key, Quantity = group.Sum(detail => (double?)detail.Quantity) ?? 0 })
+                .Select(group => new { InvoiceNo = group.Key, Quantity = group.Sum(detail => detail.Quantity) ?? 0 })
                 .ToDictionaryAsync(
                     x => x.InvoiceNo,
                     x => x.Quantity,

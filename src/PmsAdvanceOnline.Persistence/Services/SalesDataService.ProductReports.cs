@@ -409,7 +409,7 @@ public partial class SalesDataService
                 (purchase, detail) => new ProductReportLine
                 {
                     InvoiceKey = purchase.Sno!,
-                    PartyCode = (int)(purchase.PCode ?? 0),
+                    PartyCode = purchase.PCode ?? 0,
                     ProductCode = detail.PNo1 ?? 0,
                     Quantity = detail.Quantity ?? 0d,
                     Amount = detail.NetAmount ?? detail.Total ?? (detail.Quantity ?? 0d) * (detail.PurchaseRate ?? 0d)

@@ -196,7 +196,7 @@ public partial class SalesDataService
                 Revenue = x.Sum(sale => sale.Revenue)
             })
             .ToList();
-        var averageOrderCount = totals.Count == 0 ? 0d : totals.Average(x => (double)x.OrderCount);
+        var averageOrderCount = totals.Count == 0 ? 0d : totals.Average(x => x.OrderCount);
         var averageRevenue = totals.Count == 0 ? 0d : totals.Average(x => x.Revenue);
 
         var customers = totals
@@ -219,15 +219,15 @@ public partial class SalesDataService
             .OrderByDescending(x => x.Revenue)
             .ToList();
 
-        var cells = new[] { ("High", "High"), ("High", "Low"), ("Low", "High"), ("Low", "Low") }
+        var cells = new (string Frequency, string Value)[] { ("High", "High"), ("High", "Low"), ("Low", "High"), ("Low", "Low") }
             .Select(cell => new PurchaseBehaviourCellResponse
             {
-                Frequency = cell.Item1,
-                Value = cell.Item2,
-                Segment = GetBehaviourSegment(cell.Item1, cell.Item2),
-                CustomerCount = customers.Count(x => x.Frequency == cell.Item1 && x.Value == cell.Item2),
-                OrderCount = customers.Where(x => x.Frequency == cell.Item1 && x.Value == cell.Item2).Sum(x => x.OrderCount),
-                Revenue = customers.Where(x => x.Frequency == cell.Item1 && x.Value == cell.Item2).Sum(x => x.Revenue)
+                Frequency = cell.Frequency,
+                Value = cell.Value,
+                Segment = GetBehaviourSegment(cell.Frequency, cell.Value),
+                CustomerCount = customers.Count(x => x.Frequency == cell.Frequency && x.Value == cell.Value),
+                OrderCount = customers.Where(x => x.Frequency == cell.Frequency && x.Value == cell.Value).Sum(x => x.OrderCount),
+                Revenue = customers.Where(x => x.Frequency == cell.Frequency && x.Value == cell.Value).Sum(x => x.Revenue)
             })
             .ToList();
 

@@ -146,7 +146,7 @@ public partial class SalesDataService : ISalesDataService
             ProductsWithSales = rows.Count(x => x.QuantitySold > 0),
             SlowMoverProducts = rows.Count(x => x.CurrentStock > 0 && x.StockTurnoverRatio < 0.5m),
             NoMovementProducts = rows.Count(x => x.CurrentStock > 0 && x.QuantitySold <= 0),
-            TotalQuantitySold = ToMoney(saleLines.Sum(x => (double?)x.Quantity)),
+            TotalQuantitySold = ToMoney(saleLines.Sum(x => x.Quantity)),
             TotalRevenue = ToMoney(totalRevenue),
             TopDemandProducts = rows
                 .Where(x => x.QuantitySold > 0)

@@ -111,7 +111,7 @@ public partial class SalesDataService : ISalesDataService
             TotalLines = invoices.Sum(x => x.Lines),
             AverageOrderValue = invoices.Count == 0 ? 0m : ToMoney(invoices.Average(x => x.Value)),
             AverageOrderQuantity = invoices.Count == 0 ? 0m : TrendRound(invoices.Average(x => x.Quantity)),
-            AverageLinesPerOrder = invoices.Count == 0 ? 0m : TrendRound(invoices.Average(x => (double)x.Lines)),
+            AverageLinesPerOrder = invoices.Count == 0 ? 0m : TrendRound(invoices.Average(x => x.Lines)),
             Customers = customers
         };
     }
@@ -154,7 +154,7 @@ public partial class SalesDataService : ISalesDataService
             ToDate = toDateValue,
             TotalCustomers = customers.Count,
             TotalProducts = lines.Select(x => x.ProductCode).Distinct().Count(),
-            AverageProductsPerCustomer = customers.Count == 0 ? 0m : TrendRound(customers.Average(x => (double)x.ProductCount)),
+            AverageProductsPerCustomer = customers.Count == 0 ? 0m : TrendRound(customers.Average(x => x.ProductCount)),
             Customers = customers
         };
     }
